@@ -808,9 +808,9 @@ namespace MultiBase.Configuration
             {
                 return string.Empty;
             }
-            if (!path.EndsWith("\\"))
+            if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                result += "\\";
+                result += Path.DirectorySeparatorChar;
             }
             if (path.StartsWith("\\") && !path.StartsWith("\\\\"))
             {

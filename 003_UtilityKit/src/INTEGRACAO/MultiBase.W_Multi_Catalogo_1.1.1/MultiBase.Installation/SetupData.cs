@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Collections;
-using MultiBase.Common.Utility;
+using static MultiBase.Common.Utility;
 
 namespace MultiBase.Installation
 {

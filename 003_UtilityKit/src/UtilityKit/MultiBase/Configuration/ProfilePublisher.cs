@@ -42,4 +42,22 @@ namespace MultiBase.Configuration
 		);
 	#endregion // end of delegate ProfileChangingHandler
 
+	#region ProfileChangedArgs, ProfileChangingArgs
+	/// <summary>
+	/// Arguments of a ProfileChanged event.
+	/// </summary>
+	[ComVisible(false)]
+	public class ProfileChangedArgs : EventArgs
+	{
+	}
+
+	/// <summary>
+	/// Arguments of a ProfileChanging event.
+	/// </summary>
+	[ComVisible(false)]
+	public class ProfileChangingArgs : ProfileChangedArgs
+	{
+	}
+	#endregion
+
 }

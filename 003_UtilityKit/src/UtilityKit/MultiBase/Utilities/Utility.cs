@@ -31,6 +31,8 @@ namespace MultiBase.Common
 			/// </summary>
 			DataOnly,
 			DataDiskTwo,
+			Unknown,
+			ServerUpdate,
 		}
 		#endregion
 
@@ -44,6 +46,7 @@ namespace MultiBase.Common
 			MultiStandard,
 			MultiService,
 			MultiParts,
+			Teknisk,
 			None
 		}
 		#endregion
@@ -141,7 +144,7 @@ namespace MultiBase.Common
 			if (string.IsNullOrEmpty(sourceDir) || !Directory.Exists(sourceDir))
 				throw new Exception(sourceDir + " is not an directory. Repair Multi installer since install.SourceDir is invalid.");
 
-			return sourceDir.TrimEnd('\\') + "\\";
+			return sourceDir.TrimEnd('\\', Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 		}
 				
 		/// <summary>

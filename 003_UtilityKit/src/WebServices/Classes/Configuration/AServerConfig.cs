@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using System.IO;
 using Microsoft.Win32;
 using MultiBase.Common;
-using MultiBase.Common.Logging;
 
 namespace MultiBase.Configuration
 {
@@ -752,8 +751,8 @@ namespace MultiBase.Configuration
         return String.Empty;
 
       string retPath = path;
-      if (!path.EndsWith("\\"))
-        retPath = retPath + "\\";
+      if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
+        retPath = retPath + Path.DirectorySeparatorChar;
 
       if (path.StartsWith("\\") && !path.StartsWith("\\\\"))
       {

@@ -714,10 +714,10 @@ namespace MultiBase.Configuration
 		{
 			if (p == null)
 				return "";
-			if (p.EndsWith("\\"))
+			if (p.EndsWith(Path.DirectorySeparatorChar.ToString()))
 				return p;
 			else
-				return p + "\\";
+				return p + Path.DirectorySeparatorChar;
 		}
 		
 		private string fixURL(string p)
