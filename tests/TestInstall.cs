@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Mono.Data.Sqlite;
 using Microsoft.Win32;
 using Xunit;
 
@@ -36,6 +38,37 @@ namespace MultiTests
             key.SetValue("MultiServer.config", ServerConfig);
             key.SetValue("InstallPath", Path.Combine(Root, "install") + Path.DirectorySeparatorChar);
             key.SetValue("install.SourceDir", Path.Combine(Root, "source"));
+        }
+
+        /// <summary>
+        /// A database file made from a schema file of the server, with the given rows.
+        /// </summary>
+        public static string CreateDatabase(string file, string schema, params string[] rows)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.Delete(file);
+            string schemaFile = Path.Combine(Repository, "005_multicdserver", "schema", schema);
+            using (SqliteConnection connection = new SqliteConnection("Data Source=" + file))
+            {
+                connection.Open();
+                foreach (string sql in new[] { File.ReadAllText(schemaFile) }.Concat(rows))
+                {
+                    using (SqliteCommand command = new SqliteCommand(sql, connection))
+                        command.ExecuteNonQuery();
+                }
+            }
+            return file;
+        }
+
+        public static string Repository
+        {
+            get
+            {
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(dir, "Multi.slnx")))
+                    dir = Path.GetDirectoryName(dir);
+                return dir;
+            }
         }
 
         public static string WebConfig { get { return Path.Combine(Root, "web.config"); } }
