@@ -10,7 +10,7 @@ namespace MultiTests
         [Fact]
         public void ReadLanguagesFromTheCatalogue()
         {
-            string catalog = Path.Combine(TestInstall.Root, "Catalog");
+            string catalog = Path.Combine(TestInstall.Root, "Languages");
             TestInstall.CreateDatabase(Path.Combine(catalog, "Multi.mdb"), "Multi.sql",
                 "INSERT INTO SACS_LANGUAGES VALUES ('EN', 'English')",
                 "INSERT INTO SACS_LANGUAGES VALUES ('SV', 'Svenska')");

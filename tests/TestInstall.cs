@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using Mono.Data.Sqlite;
 using Microsoft.Win32;
+using Mono.Data.Sqlite;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -10,8 +10,9 @@ using Xunit;
 namespace MultiTests
 {
     /// <summary>
-    /// One temporary install for the whole run: its own registry folder,
-    /// web.config and the HKLM\Software\Ixrano\MultiCdView values the code reads.
+    /// One temporary install for the whole run, as the start script lays it out: its own registry
+    /// folder with the HKLM\Software\Ixrano\MultiCdView values, the server's web.config and sql.config,
+    /// and catalogue and chassis databases made from the server's schema files.
     /// </summary>
     public static class TestInstall
     {
@@ -20,25 +21,40 @@ namespace MultiTests
         static TestInstall()
         {
             Root = Path.Combine(Path.GetTempPath(), "multitests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Root);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             Directory.CreateDirectory(Path.Combine(Root, "source"));
-            File.WriteAllText(WebConfig,
-                "<configuration><appSettings>" +
-                "<add key=\"CatalogDataSourcePath\" value=\"" + Path.Combine(Root, "Catalog") + "\"/>" +
-                "<add key=\"ChassiDataSourcePath\" value=\"" + Path.Combine(Root, "Chassi") + "\"/>" +
-                "<add key=\"ConnectTo\" value=\"JetEngine\"/>" +
-                "<add key=\"SMTP_Active\" value=\"true\"/>" +
-                "<add key=\"SMTP_Host\" value=\"127.0.0.1\"/>" +
-                "<add key=\"SMTP_Port\" value=\"2525\"/>" +
-                "<add key=\"multiVersion\" value=\"0\"/>" +
-                "</appSettings></configuration>");
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            string web = Path.Combine(Repository, "005_multicdserver", "web");
+            File.WriteAllText(WebConfig, File.ReadAllText(Path.Combine(web, "web.config")).Replace("/var/lib/multi", Root));
+            File.Copy(Path.Combine(web, "sql.config"), Path.Combine(Root, "sql.config"));
+            CreateDatabase(Catalog, "Multi.sql",
+                "INSERT INTO MULTI_DbVersion VALUES ('6.7.1.0')",
+                "INSERT INTO Multi_ProParameter VALUES ('PROD_DATE', '2026-11-30')",
+                "INSERT INTO Multi_ProParameter VALUES ('MPRO_UPDATE_DATE', '2026-12-01')",
+                "INSERT INTO Multi_ProParameter VALUES ('PROD_STAMP', 'A&B')",
+                "INSERT INTO Multi_ValidInformationType VALUES ('PC')",
+                "INSERT INTO Multi_ValidInformationType VALUES ('ST')",
+                "INSERT INTO Multi_Wings_ValidInformationType VALUES ('WSM')",
+                "INSERT INTO Multi_WebLinks VALUES ('Manual', 'http://localhost/manual', 1, 2)",
+                "INSERT INTO Multi_WebLinks VALUES ('Home', 'http://localhost/', 0, 3)",
+                "INSERT INTO Multi_WebLinks VALUES ('News', 'http://localhost/news', 0, 1)");
+            CreateDatabase(Chassi, "Chassi.sql", "INSERT INTO MULTI_DbVersion VALUES ('6.7.2.0')");
             RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Ixrano\MultiCdView");
             key.SetValue("web.config", WebConfig);
+            key.SetValue("sql.config", Path.Combine(Root, "sql.config"));
             key.SetValue("MultiServer.config", ServerConfig);
             key.SetValue("InstallPath", Path.Combine(Root, "install") + Path.DirectorySeparatorChar);
             key.SetValue("install.SourceDir", Path.Combine(Root, "source"));
         }
+
+        public static string WebConfig { get { return Path.Combine(Root, "web.config"); } }
+
+        public static string ServerConfig { get { return Path.Combine(Root, "server.config"); } }
+
+        public static string Catalog { get { return Path.Combine(Root, "Catalog", "Multi.mdb"); } }
+
+        public static string Chassi { get { return Path.Combine(Root, "Chassi", "Chassi.mdb"); } }
+
+        public static RegistryKey Key { get { return Registry.LocalMachine.OpenSubKey(@"Software\Ixrano\MultiCdView", true); } }
 
         /// <summary>
         /// A database file made from a schema file of the server, with the given rows.
@@ -47,17 +63,21 @@ namespace MultiTests
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.Delete(file);
-            string schemaFile = Path.Combine(Repository, "005_multicdserver", "schema", schema);
+            Execute(file, new[] { File.ReadAllText(Path.Combine(Repository, "005_multicdserver", "schema", schema)) }.Concat(rows).ToArray());
+            return file;
+        }
+
+        public static void Execute(string file, params string[] statements)
+        {
             using (SqliteConnection connection = new SqliteConnection("Data Source=" + file))
             {
                 connection.Open();
-                foreach (string sql in new[] { File.ReadAllText(schemaFile) }.Concat(rows))
+                foreach (string sql in statements)
                 {
                     using (SqliteCommand command = new SqliteCommand(sql, connection))
                         command.ExecuteNonQuery();
                 }
             }
-            return file;
         }
 
         public static string Repository
@@ -70,11 +90,5 @@ namespace MultiTests
                 return dir;
             }
         }
-
-        public static string WebConfig { get { return Path.Combine(Root, "web.config"); } }
-
-        public static string ServerConfig { get { return Path.Combine(Root, "server.config"); } }
-
-        public static RegistryKey Key { get { return Registry.LocalMachine.OpenSubKey(@"Software\Ixrano\MultiCdView", true); } }
     }
 }

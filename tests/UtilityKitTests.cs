@@ -25,13 +25,13 @@ namespace MultiTests
             AServerConfig config = AServerConfig.Load();
             Assert.True(File.Exists(TestInstall.ServerConfig));
             Assert.Equal(Path.Combine(TestInstall.Root, "Catalog") + Sep, config.CatalogDataSourcePath);
-            Assert.Equal(2525, config.SMTP_Port);
+            Assert.Equal(25, config.SMTP_Port);
             Assert.True(config.SMTP_Active);
             Assert.Equal(TestInstall.ServerConfig, TestInstall.Key.GetValue("Loaded.MultiServer.config"));
 
-            config.SMTP_Host = "localhost";
+            config.SMTP_Host = "mailhost";
             AServerConfig.Save();
-            Assert.Equal("localhost", AServerConfig.Load().SMTP_Host);
+            Assert.Equal("mailhost", AServerConfig.Load().SMTP_Host);
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Web.Services;
-using Multi.Enums;
 namespace MultiServer 
 {
 	public class BTIService
@@ -17,6 +16,7 @@ namespace MultiServer
 
 
 
+		[WebMethod]
 		public string GetMainGroups(string sessionId)
 		{
 			AUtility.checkSession(this,sessionId);
@@ -32,6 +32,7 @@ namespace MultiServer
 			}
 		}
 
+		[WebMethod]
 		public string GetSubGroups(string sessionId, string mGrpId)
 		{
 			AUtility.checkSession(this,sessionId);
@@ -48,6 +49,7 @@ namespace MultiServer
 		}
 
 
+		[WebMethod]
 		public string GetACCMainGroups(string sessionId)
 		{
 			AUtility.checkSession(this,sessionId);
@@ -63,6 +65,7 @@ namespace MultiServer
 			}
 		}
 
+		[WebMethod]
 		public string GetValidMainGroupsInfo(string sessionId)
 		{
 			AUtility.checkSession(this,sessionId);
@@ -79,6 +82,7 @@ namespace MultiServer
 		}
 
 
+		[WebMethod]
 		public string GetLangauages(string sessionId)
 		{
 			AUtility.checkSession(this,sessionId);

@@ -2,7 +2,6 @@ using System;
 using System.Data.OleDb;
 using System.Data;
 using System.Collections;
-using Multi.Enums;
 
 namespace MultiServer
 {

@@ -13,6 +13,7 @@ using MultiBase.Configuration;
 
 namespace MultiServer
 {
+  using MFilterMgr = global::MFilterMgr.MFilterMgr;
   /// <summary>
   /// MultiCD Global object
   /// </summary>
@@ -311,7 +312,7 @@ namespace MultiServer
         {
           string filename = (string)session.printoutQ.Dequeue();
 
-          string path = location + "\\" + filename;
+          string path = Path.Combine(location, filename);
           FileInfo fi = new FileInfo(path);
           fi.Delete();
         }

@@ -615,6 +615,7 @@ namespace MultiServer {
 		//
 		//==================================================================
 		//
+		[WebMethod]
 		public string GetStandardTimesNav(string sessionId, string maingroupNo) 
 		{
 			AUtility.checkSession(this, sessionId);
@@ -631,6 +632,7 @@ namespace MultiServer {
 		//
 		//==================================================================
 		//
+		[WebMethod]
 		public string GetStandardTime(string sessionId, string maingroupNo, string subgroupNo, string timeNo, string withFilter) 
 		{
 			AUtility.checkSession(this, sessionId);
@@ -644,6 +646,7 @@ namespace MultiServer {
 			}
 		}
 
+		[WebMethod]
 		public string GetStandardTimes(string sessionId, string maingroupNo, string subgroupNo, string timeNo) 
 		{
 			char[] chSep = new char[] {';'};
@@ -664,6 +667,7 @@ namespace MultiServer {
 		//
 		//==================================================================
 		//
+		[WebMethod]
 		public string SearchByOperationCode(string sessionId, string maingroupNo, string subgroupNo, string timeNo) 
 		{
 			AUtility.checkSession(this, sessionId);
@@ -683,6 +687,7 @@ namespace MultiServer {
 			}
 		}
 
+		[WebMethod]
 		public string SearchByCompCode(string sessionId, string text, string maingroupId) 
 		{
 			AUtility.checkSession(this, sessionId);
@@ -701,6 +706,7 @@ namespace MultiServer {
 			}
 		}
 
+		[WebMethod]
 		public string SearchByWorkObject(string sessionId, string text, string maingroupId) 
 		{
 			AUtility.checkSession(this, sessionId);

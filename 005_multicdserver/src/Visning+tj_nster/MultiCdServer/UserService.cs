@@ -306,7 +306,7 @@ namespace MultiServer
                 string catalogDB = "<CATALOG>";
                 catalogDB = catalogDB + "<CATALOGDATE>" + chassiDate + "</CATALOGDATE>";
                 catalogDB = catalogDB + "<CATALOGPATH>" + catalogDataPath + "</CATALOGPATH>";
-                catalogDB = catalogDB + "<CATALOGPICTUREPATH>" + catalogDataPath + "Pictures\\</CATALOGPICTUREPATH>";
+                catalogDB = catalogDB + "<CATALOGPICTUREPATH>" + System.IO.Path.Combine(catalogDataPath, "Pictures") + System.IO.Path.DirectorySeparatorChar + "</CATALOGPICTUREPATH>";
                 catalogDB = catalogDB + "</CATALOG>";
 
 
@@ -315,7 +315,7 @@ namespace MultiServer
                 serviceInfoXMLPath = AServerConfig.instance().ServiceInfoLocalSourcePath;
               
 
-                string serviceInfoTitleXMLPath = AServerConfig.instance().ServiceInfoLocalSourcePath + "Doc\\Pictures\\";
+                string serviceInfoTitleXMLPath = System.IO.Path.Combine(AServerConfig.instance().ServiceInfoLocalSourcePath, "Doc", "Pictures") + System.IO.Path.DirectorySeparatorChar;
                 string ServiceInfoCatDate = chassiDate;
 
                 string serviceInfoXML = "<SERVINFO>";
@@ -325,7 +325,7 @@ namespace MultiServer
                 serviceInfoXML += "<SERVINFOPICTPATH>" + serviceInfoTitleXMLPath + "</SERVINFOPICTPATH>";
                 serviceInfoXML += "</SERVINFO>";
 
-                string helpFilePath = AServerConfig.instance().HelpFilePath + theSession.userLang + "\\";
+                string helpFilePath = AServerConfig.instance().HelpFilePath + theSession.userLang + System.IO.Path.DirectorySeparatorChar;
                 string helpPath = "<HELPFILEPATH>" + helpFilePath + "</HELPFILEPATH>";
                 helpPath = helpPath + "<HELPABBREVIATIONSFILE>" + AServerConfig.instance().HelpAbbreviationsFile + "</HELPABBREVIATIONSFILE>";
 
@@ -450,7 +450,7 @@ namespace MultiServer
             string xmlServiceInfoSourcePath = AServerConfig.instance().ServiceInfoSourcePath;
             string serviceInfoSourcePath = "<SERVICEINFOSOURCEPATH>" + xmlServiceInfoSourcePath + "</SERVICEINFOSOURCEPATH>";
 
-            string xmlServiceInfoPictureSourcePath = AServerConfig.instance().ServiceInfoLocalSourcePath + @"Doc\Pictures\";
+            string xmlServiceInfoPictureSourcePath = System.IO.Path.Combine(AServerConfig.instance().ServiceInfoLocalSourcePath, "Doc", "Pictures") + System.IO.Path.DirectorySeparatorChar;
             string serviceInfoPictureSourcePath = "<SERVICEINFOPICTUREPATH>" + xmlServiceInfoPictureSourcePath + "</SERVICEINFOPICTUREPATH>";
 
             string TIL_Root = "";

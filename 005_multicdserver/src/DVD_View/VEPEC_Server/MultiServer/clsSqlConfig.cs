@@ -92,7 +92,7 @@ namespace MultiServer
 				else
 				{
 					string regPath = (string)key.GetValue("sql.config");
-					mCfgFile = (System.IO.Path.GetDirectoryName(regPath)) + "\\sql.config";
+					mCfgFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(regPath), "sql.config");
 					if (!System.IO.File.Exists(mCfgFile))
 					{
 						throw new Exception("Sql.config not found: " + mCfgFile);

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Runtime.InteropServices;
 
-using MultiOPCD.Compatibility;
 
 namespace MultiServer
 {

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 
-using MultiOPCD.Compatibility;
-using MultiLoader;
 
 namespace MultiServer
 {

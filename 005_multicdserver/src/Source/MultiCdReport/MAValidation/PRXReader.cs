@@ -5,7 +5,6 @@ using System.Collections;
 using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 
-using MultiOPCD.Compatibility;
 
 namespace MultiServer
 {

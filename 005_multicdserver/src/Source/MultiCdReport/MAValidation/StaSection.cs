@@ -1,6 +1,5 @@
 using System;
 
-using MultiOPCD.Compatibility;
 using System.Runtime.InteropServices;
 
 namespace MultiServer

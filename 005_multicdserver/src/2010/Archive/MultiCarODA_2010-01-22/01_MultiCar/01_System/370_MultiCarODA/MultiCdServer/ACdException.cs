@@ -27,6 +27,14 @@ namespace MultiServer
 		}
 
 		/// <summary>
+		/// Constructor without an inner exception.
+		/// </summary>
+		public ACdException(object source, int code, string message) :
+			this(source, code, message, null)
+		{
+		}
+
+		/// <summary>
 		/// Constructor where all relevant error data are supplied.
 		/// </summary>
 		/// <param name="source">
