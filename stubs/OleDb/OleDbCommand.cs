@@ -95,26 +95,21 @@ namespace System.Data.OleDb
 
 		public override int ExecuteNonQuery()
 		{
-			using (SqliteCommand command = ToSqlite())
-			{
-				try
-				{
-					return command.ExecuteNonQuery();
-				}
-				catch (SqliteException e)
-				{
-					throw OleDbException.From(e);
-				}
-			}
+			return Run(command => command.ExecuteNonQuery());
 		}
 
 		public override object ExecuteScalar()
+		{
+			return Run(command => command.ExecuteScalar());
+		}
+
+		private T Run<T>(Func<SqliteCommand, T> execute)
 		{
 			using (SqliteCommand command = ToSqlite())
 			{
 				try
 				{
-					return command.ExecuteScalar();
+					return execute(command);
 				}
 				catch (SqliteException e)
 				{
