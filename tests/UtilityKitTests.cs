@@ -57,6 +57,7 @@ namespace MultiTests
             {
                 File.Delete(cfg);
             }
+            Assert.Throws<Exception>(() => new SetupData().Load());
 
             setup.MultiVersion = Utility.InstalledMultiVersion.Teknisk;
             setup.LinkName.Add("Home");
