@@ -7,9 +7,9 @@ namespace MFilterMgr
 public class MFilterMgr : IDisposable
 {
 	/// <summary>
-	/// The loaded tries by "subSystem|key": each entry is a section id and its filter expression.
+	/// The loaded tries by "subSystem|key": each entry is a section id and its parsed filter expression.
 	/// </summary>
-	private Dictionary<string, List<KeyValuePair<string, string>>> mLimMap;
+	private Dictionary<string, List<KeyValuePair<string, List<List<string>>>>> mLimMap;
 
 	/// <summary>
 	/// True for an individual vehicle, whose equipment string names every family it has.
@@ -29,7 +29,7 @@ public class MFilterMgr : IDisposable
 
 	public MFilterMgr()
 	{
-		this.mLimMap = new Dictionary<string, List<KeyValuePair<string, string>>>();
+		this.mLimMap = new Dictionary<string, List<KeyValuePair<string, List<List<string>>>>>();
 		this.mIsIndivid = false;
 	}
 
@@ -40,19 +40,18 @@ public class MFilterMgr : IDisposable
 	public unsafe void Load(byte* data, int length, string subSystem, string key)
 	{
 		string text = Encoding.UTF8.GetString(data, length);
-		List<KeyValuePair<string, string>> sections = new List<KeyValuePair<string, string>>();
+		List<string> ids = new List<string>();
+		List<string> expressions = new List<string>();
 		foreach (string line in text.Split('\n'))
 		{
 			string entry = line.TrimEnd('\r');
 			if (entry.Length == 0)
 				continue;
 			int tab = entry.IndexOf('\t');
-			if (tab < 0)
-				sections.Add(new KeyValuePair<string, string>(entry, ""));
-			else
-				sections.Add(new KeyValuePair<string, string>(entry.Substring(0, tab), entry.Substring(tab + 1)));
+			ids.Add(tab < 0 ? entry : entry.Substring(0, tab));
+			expressions.Add(tab < 0 ? "" : entry.Substring(tab + 1));
 		}
-		this.mLimMap[subSystem + "|" + key] = sections;
+		this.mLimMap[subSystem + "|" + key] = ToSections(ids.ToArray(), expressions.ToArray());
 	}
 
 	/// <summary>
@@ -61,17 +60,10 @@ public class MFilterMgr : IDisposable
 	/// </summary>
 	public string FilterProduct(string eqp, string subSystem, string key)
 	{
-		List<KeyValuePair<string, string>> sections;
+		List<KeyValuePair<string, List<List<string>>>> sections;
 		if (!this.mLimMap.TryGetValue(subSystem + "|" + key, out sections))
 			return null;
-		string[] ids = new string[sections.Count];
-		string[] expressions = new string[sections.Count];
-		for (int i = 0; i < sections.Count; i++)
-		{
-			ids[i] = sections[i].Key;
-			expressions[i] = sections[i].Value;
-		}
-		return FilterProduct(eqp, ids, expressions);
+		return Filter(eqp, sections);
 	}
 
 	/// <summary>
@@ -79,14 +71,7 @@ public class MFilterMgr : IDisposable
 	/// </summary>
 	public string FilterProduct(string eqp, string[] ids, string[] expressions)
 	{
-		Dictionary<string, string> equipment = ParseEquipment(eqp);
-		List<string> valid = new List<string>();
-		for (int i = 0; i < ids.Length; i++)
-		{
-			if (!valid.Contains(ids[i]) && Holds(ToOrNode(expressions[i]), equipment))
-				valid.Add(ids[i]);
-		}
-		return string.Join(";", valid.ToArray());
+		return Filter(eqp, ToSections(ids, expressions));
 	}
 
 	/// <summary>
@@ -111,6 +96,29 @@ public class MFilterMgr : IDisposable
 	private void Cleanup()
 	{
 		this.mLimMap.Clear();
+	}
+
+	private static List<KeyValuePair<string, List<List<string>>>> ToSections(string[] ids, string[] expressions)
+	{
+		List<KeyValuePair<string, List<List<string>>>> sections = new List<KeyValuePair<string, List<List<string>>>>();
+		for (int i = 0; i < ids.Length; i++)
+			sections.Add(new KeyValuePair<string, List<List<string>>>(ids[i], ToOrNode(expressions[i])));
+		return sections;
+	}
+
+	/// <summary>
+	/// The ids of the sections whose expression holds for the equipment string, joined by ';'.
+	/// </summary>
+	private string Filter(string eqp, List<KeyValuePair<string, List<List<string>>>> sections)
+	{
+		Dictionary<string, string> equipment = ParseEquipment(eqp);
+		List<string> valid = new List<string>();
+		foreach (KeyValuePair<string, List<List<string>>> section in sections)
+		{
+			if (!valid.Contains(section.Key) && Holds(section.Value, equipment))
+				valid.Add(section.Key);
+		}
+		return string.Join(";", valid.ToArray());
 	}
 
 	/// <summary>
