@@ -5,3 +5,12 @@ CREATE TABLE Multi_ProParameter ([ITEM] VARCHAR(50), [TEXT] VARCHAR(255));
 CREATE TABLE Multi_ValidInformationType (InformationType VARCHAR(10));
 CREATE TABLE Multi_Wings_ValidInformationType (InformationType VARCHAR(10));
 CREATE TABLE Multi_WebLinks (Description VARCHAR(100), Link VARCHAR(255), Authorized INT, SortOrder INT);
+-- TIL documents (WSM workshop manual, TI technical information, SEC exchange parts, ACC accessories):
+-- a document, its files (one a language copy), its place in each kind and its serial limits.
+CREATE TABLE TIL_Document (DocId VARCHAR(36), PrintNo VARCHAR(20), Title VARCHAR(255), RelDate DATETIME, ExpDate DATETIME);
+CREATE TABLE TIL_FILE (DocId VARCHAR(36), FileLang VARCHAR(10), FilePath VARCHAR(255), FileName VARCHAR(255));
+CREATE TABLE TIL_WSM (DocId VARCHAR(36), MAINGROUP_NR INT, SUBGROUP_NR INT, TYPE VARCHAR(10), SERIE INT);
+CREATE TABLE TIL_TI (DocId VARCHAR(36), MAINGROUP_NR INT, SUBGROUP_NR INT, TYPE VARCHAR(10), SERIE INT);
+CREATE TABLE TIL_ACC (DocId VARCHAR(36), MAINGROUP_NR INT, SUBGROUP_NR INT, TYPE VARCHAR(10), SERIE INT);
+CREATE TABLE TIL_SEC (DocId VARCHAR(36), MAINGROUP_NR INT, SUBGROUP_NR INT);
+CREATE TABLE TIL_SERLIM (DocId VARCHAR(36), LimitComponent VARCHAR(2), LimitStart VARCHAR(10), LimitEnd VARCHAR(10), PRU VARCHAR(3));

@@ -1,7 +1,6 @@
 using System;
 
-using MultiOPCD.Compatibility;
-using MultiLoader;
+using System.Web.Services;
 using MFilterMgr;
 using MultiBase;
 
@@ -17,6 +16,7 @@ namespace MultiServer
 			Global.instance.init();
 		}
 
+		[WebMethod]
 		public string GetPSDocumentNav(string sessionId, 
 			                    string maingroupNo,
 								string infoType)
@@ -75,6 +75,7 @@ namespace MultiServer
 			}
 		}
 
+		[WebMethod]
 		public string GetDocumentByDocId(string sessionId, 
 										 string docId)
 		{
@@ -95,6 +96,7 @@ namespace MultiServer
 			}
 		}
 
+		[WebMethod]
 		public string GetDocumentFromPrintNo(string sessionId, 
 			                                 string infoType,
 			                                 string printNo)

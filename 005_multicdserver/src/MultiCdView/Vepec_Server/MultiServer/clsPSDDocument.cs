@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Linq;
 using System.IO;
 using MultiBase.Configuration;
-using MultiViewFilter;
 
 namespace MultiServer
 {

@@ -8,7 +8,6 @@ using SSFilter;
 using SSVirtualFolder;
 using SSSleuth = SSSleuthDotNet.SSSleuth;
 using SSS32 = SSS32DotNet.SSS32;
-using MultiClearCase;
 //
 using MultiBase;
 using System.IO;
