@@ -12,8 +12,8 @@ namespace MultiTests
         {
             string catalog = Path.Combine(TestInstall.Root, "Languages");
             TestInstall.CreateDatabase(Path.Combine(catalog, "Multi.mdb"), "Multi.sql",
-                "INSERT INTO SACS_LANGUAGES VALUES ('EN', 'English')",
-                "INSERT INTO SACS_LANGUAGES VALUES ('SV', 'Svenska')");
+                "INSERT INTO SACS_LANGUAGES VALUES ('EN', 'English', NULL)",
+                "INSERT INTO SACS_LANGUAGES VALUES ('SV', 'Svenska', NULL)");
             MultiConfig config = new MultiConfig(new ConfigData());
             config.readLanguages(catalog);
             Assert.Equal(new[] { "EN - English", "SV - Svenska" },

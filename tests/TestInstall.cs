@@ -38,6 +38,8 @@ namespace MultiTests
                 "INSERT INTO Multi_WebLinks VALUES ('Home', 'http://localhost/', 0, 3)",
                 "INSERT INTO Multi_WebLinks VALUES ('News', 'http://localhost/news', 0, 1)");
             CreateDatabase(Chassi, "Chassi.sql", "INSERT INTO MULTI_DbVersion VALUES ('6.7.2.0')");
+            CreateDatabase(Vehicles, "Chassi.sql");
+            CreateDatabase(Engines, "ChassiIM.sql");
             RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Ixrano\MultiCdView");
             key.SetValue("web.config", WebConfig);
             key.SetValue("sql.config", Path.Combine(Root, "sql.config"));
@@ -53,6 +55,10 @@ namespace MultiTests
         public static string Catalog { get { return Path.Combine(Root, "Catalog", "Multi.mdb"); } }
 
         public static string Chassi { get { return Path.Combine(Root, "Chassi", "Chassi.mdb"); } }
+
+        public static string Vehicles { get { return Path.Combine(Root, "Chassi", "ChassiEU.mdb"); } }
+
+        public static string Engines { get { return Path.Combine(Root, "Chassi", "ChassiIM.mdb"); } }
 
         public static RegistryKey Key { get { return Registry.LocalMachine.OpenSubKey(@"Software\Ixrano\MultiCdView", true); } }
 

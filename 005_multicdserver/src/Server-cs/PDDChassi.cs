@@ -163,7 +163,7 @@ namespace MultiServer {
       string chassiDataSourcePath;
       if (DConnectionMgr.instance().connectionType == DConnectionMgr.ConnectionType.Access) {
         chassiDataSourcePath = AServerConfig.instance().ChassiDataSourcePath;
-        hasEngineTable = (chassiDataSourcePath != null && chassiDataSourcePath != "" && System.IO.File.Exists(chassiDataSourcePath + "\\\\ChassiIM.mdb"));
+        hasEngineTable = (chassiDataSourcePath != null && chassiDataSourcePath != "" && System.IO.File.Exists(System.IO.Path.Combine(chassiDataSourcePath, "ChassiIM.mdb")));
       }
       else if (DConnectionMgr.instance().connectionType == DConnectionMgr.ConnectionType.SqlServer) {
         hasEngineTable = true;

@@ -5,7 +5,6 @@ using System.Web.SessionState;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Runtime.InteropServices;
-using DorverelServer;
 using MultiBase;
 using MFilterMgr;
 
