@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Text.RegularExpressions;
 using MultiServer;
 using Xunit;
 
@@ -67,8 +65,7 @@ namespace MultiTests
 
         private static string Navigator(string maingroup)
         {
-            return string.Join(" ", Array.ConvertAll(Regex.Matches(new PSDocumentService().GetPSDocumentNav(Session, maingroup, "WSM"), "<DocId>(.*?)</DocId>")
-                .Cast<Match>().ToArray(), m => m.Groups[1].Value));
+            return TestInstall.Found(new PSDocumentService().GetPSDocumentNav(Session, maingroup, "WSM"), "DocId");
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using Mono.Data.Sqlite;
 using Xunit;
@@ -84,6 +85,14 @@ namespace MultiTests
                         command.ExecuteNonQuery();
                 }
             }
+        }
+
+        /// <summary>
+        /// The texts of the elements of that name in the XML, joined by spaces.
+        /// </summary>
+        public static string Found(string xml, string element)
+        {
+            return string.Join(" ", Regex.Matches(xml, "<" + element + ">(.*?)</" + element + ">").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
         }
 
         public static string Repository

@@ -12,6 +12,7 @@ namespace System.Data.OleDb
 			SqliteFunction.RegisterFunction(typeof(Mid));
 			SqliteFunction.RegisterFunction(typeof(Int));
 			SqliteFunction.RegisterFunction(typeof(Left));
+			SqliteFunction.RegisterFunction(typeof(Format));
 		}
 
 		private static bool IsNull(object value)
@@ -56,6 +57,18 @@ namespace System.Data.OleDb
 					return DBNull.Value;
 				string text = Convert.ToString(args[0], CultureInfo.InvariantCulture);
 				return text.Substring(0, Math.Min(Convert.ToInt32(args[1]), text.Length));
+			}
+		}
+
+		/// <summary>FORMAT(value): the value as text, a number without trailing zeros.</summary>
+		[SqliteFunction(Name = "FORMAT", Arguments = 1, FuncType = FunctionType.Scalar)]
+		private class Format : SqliteFunction
+		{
+			public override object Invoke(object[] args)
+			{
+				if (IsNull(args[0]))
+					return DBNull.Value;
+				return Convert.ToString(args[0], CultureInfo.InvariantCulture);
 			}
 		}
 	}

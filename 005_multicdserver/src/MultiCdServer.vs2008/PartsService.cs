@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Web.Services;
-using Multi.Enums;
 using System.Data.OleDb;
 namespace MultiServer 
 {
@@ -14,6 +13,7 @@ namespace MultiServer
 		}
 		#endregion "Constructor"
 
+		[WebMethod]
 		public string GetPartSection(string sessionId, string maingroupNo, string subGroupNo, string secId )
 		{
 			if ( maingroupNo==string.Empty|| subGroupNo==string.Empty || secId==string.Empty ) 
@@ -37,6 +37,7 @@ namespace MultiServer
 		}
 
 
+        [WebMethod]
         public string GetPartDescriptions(string sessionId, string partNos)
         {
             AUtility.checkSession(this, sessionId);
@@ -57,6 +58,7 @@ namespace MultiServer
         }
 
 
+        [WebMethod]
         public string SearchPartNoInSection(string sessionId, string partNo, string maingroupId)
         {
             AUtility.checkSession(this, sessionId);
@@ -81,6 +83,7 @@ namespace MultiServer
         }
 
 
+        [WebMethod]
         public string SearchPartDescInSection(string sessionId, string description, string maingroupId)
         {
             AUtility.checkSession(this, sessionId);
@@ -105,6 +108,7 @@ namespace MultiServer
         }
 
 
+        [WebMethod]
         public string SearchCompCodeInSection(string sessionId, string compCode, string maingroupId)
         {
             AUtility.checkSession(this, sessionId);
@@ -129,6 +133,7 @@ namespace MultiServer
         }
 
 
+        [WebMethod]
         public string SearchSystemNameInSection(string sessionId, string systemName, string maingroupId)
         {
             AUtility.checkSession(this, sessionId);
@@ -153,6 +158,7 @@ namespace MultiServer
         }
 
 
+		[WebMethod]
 		public string GetReplacementsTree(string sessionId, string partNo )
 		{
 			AUtility.checkSession(this, sessionId);
@@ -173,6 +179,7 @@ namespace MultiServer
 		}
 
 
+		[WebMethod]
 		public string GetMaingroupNav(string sessionId, string maingroupNo)
 		{
 			AUtility.checkSession(this, sessionId);

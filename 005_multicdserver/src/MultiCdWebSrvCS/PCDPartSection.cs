@@ -7,7 +7,6 @@ namespace MultiServer
 	using System.Xml;
 	using System.Web.Services;
 	using System.Runtime.InteropServices;
-	using MultiReport;
 
 	[System.Runtime.InteropServices.ComVisible(false)]
 	public class PCDPartSection : DAccessor
@@ -92,7 +91,7 @@ namespace MultiServer
 
 					string mgrp2 = string.Format("{0:D2}", Convert.ToInt32(r["MGRP"].ToString()));
 					string key = GetSectionKey(r);
-					SortedList heddingList = (SortedList)session.partsSectionHeadingTable[mgrp2];
+					SortedList heddingList = (SortedList)session.partsSectionHeadingTable[maingroupNo];
 					if (heddingList != null && heddingList.ContainsKey(key))
 					{   
 						string heading = heddingList[key].ToString();
