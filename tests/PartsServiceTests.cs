@@ -131,10 +131,10 @@ namespace MultiTests
         [Fact]
         public void SearchPartDescInSectionTakesAWildcardAtEitherEnd()
         {
-            string found = mService.SearchPartDescInSection(Session, "Pack*", "");
+            string found = mService.SearchPartDescInSection(Session, "Pack*", "50");
             Assert.Equal("50 50", TestInstall.Found(found, "MGRP"));
             Assert.Contains("<SR_NUM_ARRAY>2;3</SR_NUM_ARRAY>", found);
-            Assert.Equal("5022222", TestInstall.Found(mService.SearchPartDescInSection(Session, "*ning", "50"), "PART_NR"));
+            Assert.Equal("5033333 5033333", TestInstall.Found(mService.SearchPartDescInSection(Session, "*DC16", ""), "PART_NR"));
             Assert.Throws<ASoapException>(() => mService.SearchPartDescInSection(Session, "Pack", "50"));
         }
 
@@ -177,7 +177,7 @@ namespace MultiTests
             Assert.DoesNotContain("<Section>", mService.GetMaingroupNav(Session, "51"));
             // row tags 284=B and 284=C, the serial limits of row 4 and the ECO exclusion of row 5
             Assert.Equal("EB01 EB02", TestInstall.Found(mService.GetPartSection(Session, "50", "10", "1"), "COMPONENT_CODE"));
-            Assert.Equal("1 1", TestInstall.Found(mService.SearchPartDescInSection(Session, "*", ""), "SECTION_ROW_NR"));
+            Assert.Equal("1 1", TestInstall.Found(mService.SearchPartDescInSection(Session, "*", "50"), "SECTION_ROW_NR"));
             Assert.Throws<ASoapException>(() => mService.SearchCompCodeInSection(Session, "KL01", ""));
 
             UseChassi("4567890");

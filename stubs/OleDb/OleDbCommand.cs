@@ -118,6 +118,12 @@ namespace System.Data.OleDb
 			}
 		}
 
+		private static bool IsCall(string text, int i, string name)
+		{
+			return string.Compare(text, i, name + "(", 0, name.Length + 1, StringComparison.OrdinalIgnoreCase) == 0
+				&& (i == 0 || !(char.IsLetterOrDigit(text[i - 1]) || text[i - 1] == '_' || text[i - 1] == '.'));
+		}
+
 		/// <summary>
 		/// The SQLite command: each '?' outside quotes and brackets becomes @p0, @p1, ...
 		/// bound to the parameter at that position.
@@ -129,8 +135,9 @@ namespace System.Data.OleDb
 			StringBuilder sql = new StringBuilder();
 			char quote = '\0';
 			int count = 0;
-			foreach (char c in mCommandText)
+			for (int i = 0; i < mCommandText.Length; i++)
 			{
+				char c = mCommandText[i];
 				if (quote != '\0')
 				{
 					if (c == quote)
@@ -143,6 +150,13 @@ namespace System.Data.OleDb
 				else if (c == '?')
 				{
 					sql.Append("@p" + count++);
+					continue;
+				}
+				else if (IsCall(mCommandText, i, "LEFT"))
+				{
+					// LEFT is a keyword of SQLite's joins: Jet's LEFT(text, length) is called by its quoted name
+					sql.Append("[LEFT]");
+					i += 3;
 					continue;
 				}
 				sql.Append(c);

@@ -67,6 +67,7 @@ namespace MultiServer {
 					if (serialFilter == null) serialFilter = new PDASerNoMatcher();
 					if (PerformSerialNumberFilter(row, isChassi, serialFilter) == false) {
 						row.Delete();
+						continue;
 					}
 
 					if (check.ContainsKey(validKey) == true) {
@@ -272,6 +273,7 @@ namespace MultiServer {
 					if (serialFilter == null) serialFilter = new PDASerNoMatcher();
 					if (PerformSerialNumberFilter(row, isChassi, serialFilter) == false) {
 						row.Delete();
+						continue;
 					}
 
 					if (check.ContainsKey(validKey) == true) {
@@ -387,6 +389,7 @@ namespace MultiServer {
 					if (serialFilter == null) serialFilter = new PDASerNoMatcher();
 					if (PerformSerialNumberFilter(row, isChassi, serialFilter) == false) {
 						row.Delete();
+						continue;
 					}
 				}
 

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Xml;
 using System.Text.RegularExpressions;
 using MultiBase;
-using MultiClearCase;
 using System.Runtime.InteropServices;
 
 // SuffixSleuth classes
