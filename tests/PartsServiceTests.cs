@@ -66,12 +66,6 @@ namespace MultiTests
             new ChassiService().useChassi(Session, "true", "");
         }
 
-        private static void UseChassi(string chassiNo)
-        {
-            ChassiService chassi = new ChassiService();
-            chassi.GetChassi(Session, chassiNo);
-            chassi.useChassi(Session, "false", "1050");
-        }
 
         [Fact]
         public void GetMaingroupNavGivesTheSectionsWithHeadingsAndFootnotes()
@@ -172,7 +166,7 @@ namespace MultiTests
         public void TheSelectedVehicleCutsSectionsAndRows()
         {
             // trie 284=C, catalogue (50120001 is in none), serial limits of 50110001, ECO 12 excludes 51200001 and row 5
-            UseChassi("3456789");
+            TestInstall.UseChassi("3456789", "1050");
             Assert.Equal("10 11 10", TestInstall.Found(mService.GetMaingroupNav(Session, "50"), "SGRP"));
             Assert.DoesNotContain("<Section>", mService.GetMaingroupNav(Session, "51"));
             // row tags 284=B and 284=C, the serial limits of row 4 and the ECO exclusion of row 5
@@ -180,7 +174,7 @@ namespace MultiTests
             Assert.Equal("1 1", TestInstall.Found(mService.SearchPartDescInSection(Session, "*", "50"), "SECTION_ROW_NR"));
             Assert.Throws<ASoapException>(() => mService.SearchCompCodeInSection(Session, "KL01", ""));
 
-            UseChassi("4567890");
+            TestInstall.UseChassi("4567890", "1050");
             Assert.Equal("10 10 10", TestInstall.Found(mService.GetMaingroupNav(Session, "50"), "SGRP"));
             Assert.Contains("<Section>", mService.GetMaingroupNav(Session, "51"));
             Assert.Equal("EB01 EB03 EB04 EB05", TestInstall.Found(mService.GetPartSection(Session, "50", "10", "1"), "COMPONENT_CODE"));

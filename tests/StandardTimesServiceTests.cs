@@ -58,12 +58,6 @@ namespace MultiTests
             new ChassiService().useChassi(Session, "true", "");
         }
 
-        private static void UseChassi(string chassiNo)
-        {
-            ChassiService chassi = new ChassiService();
-            chassi.GetChassi(Session, chassiNo);
-            chassi.useChassi(Session, "false", "");
-        }
 
         [Fact]
         public void GetStandardTimesNavGivesEachTimeOnce()
@@ -123,7 +117,7 @@ namespace MultiTests
         public void TheSelectedVehicleGetsTheTimesOfItsEquipmentAndSerialNumber()
         {
             // 284=B, chassis in the limits of the first row of time 1
-            UseChassi("5678901");
+            TestInstall.UseChassi("5678901", "");
             Assert.Equal("1.5", TestInstall.Found(mService.GetStandardTimesNav(Session, "60"), "STANDARDTIME"));
             string time = mService.GetStandardTime(Session, "60", "10", "1", "true");
             Assert.Equal("20", TestInstall.Found(time, "RE_SUBGROUP_NR"));
@@ -132,7 +126,7 @@ namespace MultiTests
             Assert.Contains("C3", mService.GetStandardTime(Session, "60", "11", "1", "false"));
 
             // 284=C, chassis in the limits of the second row of time 1 only
-            UseChassi("6789012");
+            TestInstall.UseChassi("6789012", "");
             Assert.Equal("1.8 0.7", TestInstall.Found(mService.GetStandardTimesNav(Session, "60"), "STANDARDTIME"));
             Assert.Equal("1.8", TestInstall.Found(mService.SearchByOperationCode(Session, "60", "10", "1"), "STANDARDTIME"));
             Assert.Equal("1.8 0.7", TestInstall.Found(mService.SearchByCompCode(Session, "E1", "60"), "STANDARDTIME"));
@@ -163,13 +157,13 @@ namespace MultiTests
         public void ThePackagesOfTheSelectedVehicle()
         {
             // 284=B, ECO 13 excludes the row of part 6011111
-            UseChassi("5678901");
+            TestInstall.UseChassi("5678901", "");
             Assert.Equal("Service A", TestInstall.Found(mMenuPricing.GetMenuPricingNav(Session, "60"), "MP_TEXT"));
             string package = mMenuPricing.GetSection(Session, "60", "10", "1");
             Assert.Equal("Oljefilter", TestInstall.Found(package, "TEXTVALUE"));
             Assert.Equal("1.5", TestInstall.Found(package, "STANDARDTIME"));
 
-            UseChassi("6789012");
+            TestInstall.UseChassi("6789012", "");
             Assert.Equal("Service A Service B", TestInstall.Found(mMenuPricing.GetMenuPricingNav(Session, "60"), "MP_TEXT"));
             package = mMenuPricing.GetSection(Session, "60", "10", "1");
             Assert.Equal("Skruv", TestInstall.Found(package, "TEXTVALUE"));

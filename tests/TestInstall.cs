@@ -27,6 +27,13 @@ namespace MultiTests
             string web = Path.Combine(Repository, "005_multicdserver", "web");
             File.WriteAllText(WebConfig, File.ReadAllText(Path.Combine(web, "web.config")).Replace("/var/lib/multi", Root));
             File.Copy(Path.Combine(web, "sql.config"), Path.Combine(Root, "sql.config"));
+            string views = Path.Combine(Repository, "005_multicdserver", "Servinfo");
+            foreach (string view in Directory.GetFiles(views, "*", SearchOption.AllDirectories))
+            {
+                string installed = Path.Combine(Root, "Servinfo", view.Substring(views.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(installed));
+                File.Copy(view, installed);
+            }
             CreateDatabase(Catalog, "Multi.sql",
                 "INSERT INTO MULTI_DbVersion VALUES ('6.7.1.0')",
                 "INSERT INTO Multi_ProParameter VALUES ('PROD_DATE', '2026-11-30')",
@@ -56,6 +63,8 @@ namespace MultiTests
         public static string Catalog { get { return Path.Combine(Root, "Catalog", "Multi.mdb"); } }
 
         public static string Chassi { get { return Path.Combine(Root, "Chassi", "Chassi.mdb"); } }
+
+        public static string Servinfo { get { return Path.Combine(Root, "Servinfo"); } }
 
         public static string Vehicles { get { return Path.Combine(Root, "Chassi", "ChassiEU.mdb"); } }
 
@@ -93,6 +102,16 @@ namespace MultiTests
         public static string Found(string xml, string element)
         {
             return string.Join(" ", Regex.Matches(xml, "<" + element + ">(.*?)</" + element + ">").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
+        }
+
+        /// <summary>
+        /// Selects a vehicle for the session as the client does: GetChassi, then useChassi.
+        /// </summary>
+        public static void UseChassi(string chassiNo, string catalogId)
+        {
+            MultiServer.ChassiService chassi = new MultiServer.ChassiService();
+            chassi.GetChassi("CdSessionId", chassiNo);
+            chassi.useChassi("CdSessionId", "false", catalogId);
         }
 
         public static string Repository

@@ -56,3 +56,18 @@ CREATE TABLE STAM_RELATED (MAINGROUP_NR INT, SUBGROUP_NR INT, TIME_NR INT, RE_MA
 -- menu-pricing packages with their texts, and the standard times of a package (its parts are in MP_PARTS)
 CREATE TABLE MP_PACKAGE (MP_MAINGRPNO INT, MP_SUBGRPNO INT, MP_ID INT, LANGUAGE_CODE VARCHAR(10), MP_TEXT VARCHAR(255));
 CREATE TABLE MP_TIMES (MP_MAINGRPNO INT, MP_SUBGRPNO INT, MP_ID INT, MAINGROUP_NR INT, SUBGROUP_NR INT, TIME_NR INT);
+-- service handbook ("WINGS"): document sections (SECID) with their headings, elements (description_chronicle_id,
+-- a file <id>.xml in Doc/<language>/ and its content), element type titles and label texts; PRU, Introduced and
+-- Discontinued (yyyyMMdd) limit a section to a production unit and time
+CREATE TABLE WINGS_BTI (SECID VARCHAR(36), maingroup_nr INT, subgroup_nr INT, PRU VARCHAR(3), Introduced VARCHAR(8), Discontinued VARCHAR(8));
+CREATE TABLE WINGS_HEADING (SECID VARCHAR(36), LANGUAGE_CODE VARCHAR(10), TEXTVALUE VARCHAR(255));
+CREATE TABLE WINGS_ELEMENT (object_chronicle_id VARCHAR(36), description_chronicle_id VARCHAR(36), description_type_id VARCHAR(30), fileName VARCHAR(50), SortOrder INT);
+CREATE TABLE WINGS_ELEMENT_CONTENT (description_chronicle_id VARCHAR(36), LANGUAGE_CODE VARCHAR(10), FileContent TEXT);
+CREATE TABLE WINGS_TRANSLATION (procedure_type_id VARCHAR(30), description_type_id VARCHAR(30), LANGUAGE_CODE VARCHAR(10), TEXTVALUE VARCHAR(100));
+CREATE TABLE WINGS_METAINFO (metaInfo_Name VARCHAR(50), LANGUAGE_CODE VARCHAR(10) COLLATE NOCASE, Title VARCHAR(100));
+-- maintenance documents and their activities, with the filter expressions of their equipment
+CREATE TABLE MA_DOCUMENT (DOCID INT, LANGUAGE_CODE VARCHAR(10), heading VARCHAR(255), filter VARCHAR(255), PRU VARCHAR(3), Introduced VARCHAR(8), Discontinued VARCHAR(8));
+CREATE TABLE MA_ACTIVITY (id INT, DOCID INT, LANGUAGE_CODE VARCHAR(10), description VARCHAR(255), filter VARCHAR(255), component_id INT, level_id INT, PRU VARCHAR(3), Introduced VARCHAR(8), Discontinued VARCHAR(8));
+CREATE TABLE MA_COMPONENT (component_id INT, LANGUAGE_CODE VARCHAR(10), TEXTVALUE VARCHAR(100));
+CREATE TABLE MA_LEVEL (level_id INT, LANGUAGE_CODE VARCHAR(10), TEXTVALUE VARCHAR(100));
+CREATE TABLE TIL_MAI (DocId VARCHAR(36), TYPE VARCHAR(10), SERIE INT);

@@ -62,11 +62,11 @@ namespace MultiServer
       string htmlString;
 
       string ilpath = mLocalDataPath;
-      if ( !ilpath.EndsWith ("\\") )
+      if ( !ilpath.EndsWith (Path.DirectorySeparatorChar.ToString()) )
       {
-		    ilpath = ilpath + "\\";
+		    ilpath = ilpath + Path.DirectorySeparatorChar;
       }
-      ilpath = ilpath + "\\doc\\" + mLanguage + "\\";
+      ilpath = Path.Combine(ilpath, "Doc", mLanguage) + Path.DirectorySeparatorChar;
       
       string webpath = mDataPath + mLanguage + "/pdf/";
 
@@ -897,7 +897,7 @@ namespace MultiServer
 
     public string GetImages()
     {
-      string dpath = mDataPath + mLanguage + "\\doc\\";
+      string dpath = Path.Combine(mDataPath, "Doc", mLanguage) + Path.DirectorySeparatorChar;
       string filename = dpath + mFileName;
       CheckPathInFolder(dpath, filename);
 
@@ -949,7 +949,7 @@ namespace MultiServer
 
     public string GetImages(SortedList filenameList)
     {
-        string dpath = mDataPath + mLanguage + "\\doc\\";
+        string dpath = Path.Combine(mDataPath, "Doc", mLanguage) + Path.DirectorySeparatorChar;
         string elementString = null;
 
         // lets load the XML file and patch the image links

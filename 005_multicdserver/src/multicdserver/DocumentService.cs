@@ -7,8 +7,7 @@ using MultiBase;
 using MultiBase.Configuration;
 
 
-using MultiD;
-using MultiD.MDService;
+using System.Web.Services;
 
 namespace MultiServer
 {
@@ -30,6 +29,7 @@ namespace MultiServer
 		/// Asks service for navigation and returns it in XML-format.
 		/// </summary>
 		/// <returns></returns>
+		[WebMethod]
 		public string GetDocumentNav(string sessionId, string maingroupNo)
 		{
 
@@ -80,6 +80,7 @@ namespace MultiServer
         /// <param name="sessionId"></param>
         /// <param name="docId"></param>
         /// <returns></returns>
+        [WebMethod]
         public string GetSection(string sessionId, string docId)
         {
             AUtility.checkSession(this, sessionId);
@@ -92,7 +93,7 @@ namespace MultiServer
                 DODDocSection dDocporTmgr = new DODDocSection(service);
                 dDocporTmgr.localDataPath = AServerConfig.instance().ServiceInfoLocalSourcePath;
                 dDocporTmgr.dataPath = AServerConfig.instance().ServiceInfoLocalSourcePath;
-                dDocporTmgr.illustrationPath = dDocporTmgr.dataPath + @"Doc\PICTURES\";
+                dDocporTmgr.illustrationPath = Path.Combine(dDocporTmgr.dataPath, "Doc", "PICTURES") + Path.DirectorySeparatorChar;
                             
 				string xmlData = dDocporTmgr.GetSection(docId);
 				return xmlData;
@@ -112,13 +113,14 @@ namespace MultiServer
         /// Returns available info types for a language from index file
         /// </summary>
         /// <returns></returns>
+        [WebMethod]
         public string GetWingsInfoTypes(string sessionId)
         {
             AUtility.checkSession(this, sessionId);
 
             try
             {
-                DService service = new DService(this, MultiBase.DAccessor.ServiceHandbookName());
+                DService service = new DService(this, DAccessor.ServiceHandbookName());
                 DODDocSection dDocporTmgr = new DODDocSection(service);
                 return dDocporTmgr.GetWingsInfoTypes();
             }
@@ -138,6 +140,7 @@ namespace MultiServer
 		/// <param name="forPrint"></param>
 		/// <param name="titleStr"></param>
 		/// <returns></returns>
+		[WebMethod]
 		public string GetDocElementHtml(string sessionId, string filename, string forPrint, string titleStr)
 		{
 			AUtility.checkSession(this, sessionId);
@@ -154,7 +157,7 @@ namespace MultiServer
 
                 dDocporTmgr.dataPath = AServerConfig.instance().ServiceInfoSourcePath;
                 dDocporTmgr.localDataPath = AServerConfig.instance().ServiceInfoLocalSourcePath;
-                dDocporTmgr.illustrationPath = AServerConfig.instance().ServiceInfoLocalSourcePath + @"Doc\Pictures\";
+                dDocporTmgr.illustrationPath = Path.Combine(AServerConfig.instance().ServiceInfoLocalSourcePath, "Doc", "PICTURES") + Path.DirectorySeparatorChar;
 
                 string htmlBlurb  = dDocporTmgr.GetHtmlBlurb(filename, infoForPrint, titleStr);
 				return htmlBlurb;
@@ -182,6 +185,7 @@ namespace MultiServer
 		/// <param name="forPrint"></param>
 		/// <param name="titleStr"></param>
 		/// <returns></returns>
+		[WebMethod]
 		public string GetDocElementListHtml(string sessionId, string filenameArray, string forPrint, string titleStr)
 		{
 			AUtility.checkSession(this, sessionId);
@@ -200,7 +204,7 @@ namespace MultiServer
 
                 dDocporTmgr.dataPath = AServerConfig.instance().ServiceInfoSourcePath;
                 dDocporTmgr.localDataPath = AServerConfig.instance().ServiceInfoLocalSourcePath;
-                dDocporTmgr.illustrationPath = AServerConfig.instance().ServiceInfoLocalSourcePath + @"Doc\Pictures\";
+                dDocporTmgr.illustrationPath = Path.Combine(AServerConfig.instance().ServiceInfoLocalSourcePath, "Doc", "PICTURES") + Path.DirectorySeparatorChar;
 
 
                 ArrayList validFilenameList = new ArrayList(filenameArray.Length / 20);
@@ -229,6 +233,7 @@ namespace MultiServer
 		/// <param name="sessionId"></param>
 		/// <param name="filename"></param>
 		/// <returns></returns>
+		[WebMethod]
 		public string GetDocElementImages(string sessionId, string filename)
 		{
 			AUtility.checkSession(this, sessionId);
@@ -242,7 +247,7 @@ namespace MultiServer
 				
 				dDocporTmgr.localDataPath = AServerConfig.instance().ServiceInfoLocalSourcePath;
 				dDocporTmgr.dataPath = AServerConfig.instance().ServiceInfoLocalSourcePath;
-				dDocporTmgr.illustrationPath = dDocporTmgr.dataPath + @"\PICTURES\";
+				dDocporTmgr.illustrationPath = Path.Combine(dDocporTmgr.dataPath, "Doc", "PICTURES") + Path.DirectorySeparatorChar;
 
 				return dDocporTmgr.GetImages(filename);
 			}
@@ -259,6 +264,7 @@ namespace MultiServer
 		/// <param name="sessionId"></param>
 		/// <param name="filenameArray"></param>
 		/// <returns></returns>
+		[WebMethod]
 		public string GetDocElementListImages(string sessionId, string filenameArray)
 		{
 			AUtility.checkSession(this, sessionId);
@@ -272,7 +278,7 @@ namespace MultiServer
 
 				dDocporTmgr.localDataPath = AServerConfig.instance().ServiceInfoLocalSourcePath;
 				dDocporTmgr.dataPath = AServerConfig.instance().ServiceInfoLocalSourcePath;
-                dDocporTmgr.illustrationPath = dDocporTmgr.dataPath + @"Doc\PICTURES\";
+                dDocporTmgr.illustrationPath = Path.Combine(dDocporTmgr.dataPath, "Doc", "PICTURES") + Path.DirectorySeparatorChar;
 
                 SortedList validFilenameList = new SortedList(filenameArray.Length / 20);
 				AUtility.ParseValidSections(filenameArray, ref validFilenameList);
@@ -294,6 +300,7 @@ namespace MultiServer
         /// <param name="descTypes"> </param>
         /// <param name="searchLiteral"></param>
         /// <returns></returns>
+        [WebMethod]
         public string SearchMimerText(string sessionId, string searchStr, string mainGroups, string descTypes, string searchLiteral)
         {
             AUtility.checkSession(this, sessionId);
@@ -340,6 +347,10 @@ namespace MultiServer
         /// <param name="searchStr"></param>
         /// <param name="mainGroups"></param>
         /// <returns></returns>
+
+
+
+        [WebMethod]
 
 
 

@@ -1,6 +1,5 @@
 using System;
-using MultiD;
-using MultiD.MDService;
+using System.Web.Services;
 using MultiBase;
 
 namespace MultiServer
@@ -22,6 +21,7 @@ namespace MultiServer
 		/// Asks service for navigation
 		/// </summary>
 		/// <returns></returns>
+		[WebMethod]
 		public string GetNavigator(string sessionId)
 		{
             AUtility.checkSession(this, sessionId);
@@ -53,6 +53,8 @@ namespace MultiServer
 				throw new ACdException(this,500, "Unhandled Exception", e);
 			}
 		}
+
+        [WebMethod]
 
         public string GetSection(string sessionId, string docId)
         {

@@ -450,7 +450,7 @@ namespace MultiServer
 
 		ArrayList Query_WSM_PDF_IndexSSSLeuth(string searchStr, SortedList hitRateList)
 		{
-			string pdfPath = AServerConfig.instance().ServiceInfoLocalSourcePath + "\\WSM\\" + language + "\\SSSleuthIndex";
+			string pdfPath = Path.Combine(AServerConfig.instance().ServiceInfoLocalSourcePath, "WSM", language, "SSSleuthIndex");
 			const int maxHits = 20;
 
 			ServerSearch serverSearch = new ServerSearch(pdfPath);
@@ -471,7 +471,7 @@ namespace MultiServer
 
 		ArrayList Query_WSM_PDF_IndexSSSLeuth_Literal(string searchStr, SortedList hitRateList)
 		{
-			string pdfPath = AServerConfig.instance().ServiceInfoLocalSourcePath + "\\WSM\\" + language + "\\SSSleuthIndex";
+			string pdfPath = Path.Combine(AServerConfig.instance().ServiceInfoLocalSourcePath, "WSM", language, "SSSleuthIndex");
 
 			ServerSearch serverSearch = new ServerSearch(pdfPath);
 			serverSearch.Search(searchStr);

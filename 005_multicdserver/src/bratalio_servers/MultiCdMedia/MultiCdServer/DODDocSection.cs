@@ -406,7 +406,7 @@ namespace MultiServer
         private ArrayList QueryMimerIndexSSSLeuth(
             string searchStr)
         {
-            string index = MultiBase.Configuration.AServerConfig.instance().ServiceInfoLocalSourcePath + "\\Doc\\" + language + "\\SSSleuthIndex";
+            string index = Path.Combine(MultiBase.Configuration.AServerConfig.instance().ServiceInfoLocalSourcePath, "Doc", language, "SSSleuthIndex");
                                
             int level = MultiBase.Configuration.AServerConfig.instance().SSSleuthSearchLevel;
             
@@ -430,7 +430,7 @@ namespace MultiServer
         private ArrayList QueryMimerIndexSSSLeuthLiteral(
             string searchStr)
         {
-            string index = MultiBase.Configuration.AServerConfig.instance().ServiceInfoLocalSourcePath + "\\Doc\\" + language + "\\SSSleuthIndex";
+            string index = Path.Combine(MultiBase.Configuration.AServerConfig.instance().ServiceInfoLocalSourcePath, "Doc", language, "SSSleuthIndex");
             ServerSearch search = new ServerSearch(index);
 
             search.Search(searchStr);

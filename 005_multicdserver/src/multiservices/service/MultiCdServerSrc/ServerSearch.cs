@@ -119,7 +119,7 @@ namespace MultiServer
                     }
                 }
             }
-            string searchFilePath = vFolder + @"\Dictionary.ssl";
+            string searchFilePath = Path.Combine(vFolder, "Dictionary.ssl");
             int[] counter = new int[inMatchesToDisplay];
             int[] row = new int[inMatchesToDisplay];
             StringBuilder router = new StringBuilder();
