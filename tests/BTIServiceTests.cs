@@ -12,12 +12,12 @@ namespace MultiTests
         {
             TestInstall.Execute(TestInstall.Catalog,
                 "INSERT INTO SACS_LANGUAGES VALUES ('SV-SE', 'Svenska', 'Arial')",
-                "INSERT INTO SACS_MAINGROUPS VALUES (30, 'SV-SE', 'Motor')",
-                "INSERT INTO SACS_MAINGROUPS VALUES (31, 'SV-SE', 'Koppling')",
-                "INSERT INTO SACS_MAINGROUPS VALUES (30, 'EN-GB', 'Engine')",
-                "INSERT INTO SACS_SUBGROUPS VALUES (30, 11, 'SV-SE', 'Topplock')",
-                "INSERT INTO SACS_SUBGROUPS VALUES (30, 10, 'SV-SE', 'Block')",
-                "INSERT INTO SACS_SUBGROUPS VALUES (31, 20, 'SV-SE', 'Lamell')",
+                "INSERT INTO SACS_MAINGROUPS VALUES (30, 'SV-SE', 'Motor', 'Motor buss', 'Motor IM')",
+                "INSERT INTO SACS_MAINGROUPS VALUES (31, 'SV-SE', 'Koppling', 'Koppling buss', NULL)",
+                "INSERT INTO SACS_MAINGROUPS VALUES (30, 'EN-GB', 'Engine', 'Engine bus', NULL)",
+                "INSERT INTO SACS_SUBGROUPS VALUES (30, 11, 'SV-SE', 'Topplock', NULL, NULL)",
+                "INSERT INTO SACS_SUBGROUPS VALUES (30, 10, 'SV-SE', 'Block', NULL, NULL)",
+                "INSERT INTO SACS_SUBGROUPS VALUES (31, 20, 'SV-SE', 'Lamell', NULL, NULL)",
                 "INSERT INTO TIL_ACC VALUES ('ACC30', 30, 13, 'T', 4)",
                 "INSERT INTO Multi_Filter_Trie VALUES ('ST', 31, NULL, NULL)");
         }
@@ -32,8 +32,8 @@ namespace MultiTests
         public void GetMainGroupsGivesTheTextsOfTheUsersLanguage()
         {
             string groups = mService.GetMainGroups(Session);
-            Assert.Contains("<MAINGROUP_TEXT>Motor</MAINGROUP_TEXT>", groups);
-            Assert.Contains("<MAINGROUP_TEXT>Koppling</MAINGROUP_TEXT>", groups);
+            Assert.Contains("<TRUCK_TEXT>Motor</TRUCK_TEXT>", groups);
+            Assert.Contains("<BUS_TEXT>Koppling buss</BUS_TEXT>", groups);
             Assert.DoesNotContain("Engine", groups);
         }
 

@@ -49,11 +49,11 @@ namespace MultiTests
                 "INSERT INTO TIL_Document VALUES ('WSM70', 'WSM-70-001', 'Engine overhaul', NULL, NULL)",
                 "INSERT INTO TIL_WSM VALUES ('WSM70', 70, 10, 'T', 4)",
                 "INSERT INTO TIL_MAI VALUES ('WSM70', 'T', 4)",
-                "INSERT INTO MA_DOCUMENT VALUES (71, 'SV-SE', 'Service 1', '', NULL, NULL, NULL), (72, 'SV-SE', 'Service DC16', '284=C', NULL, NULL, NULL)",
-                "INSERT INTO MA_ACTIVITY VALUES (711, 71, 'SV-SE', 'Byt olja@2 h', '', 1, 1, NULL, NULL, NULL), (712, 71, 'SV-SE', 'Byt insprutare', '284=C', 1, 2, NULL, NULL, NULL),"
-                + " (713, 71, 'SV-SE', 'Kontrollera DC13', '284=B!1=F', 1, 1, NULL, NULL, NULL)",
+                "INSERT INTO MA_DOCUMENT VALUES (71, 'SV-SE', 'Service 1', '', NULL, 'Alla', 'Varje år', NULL, NULL, NULL), (72, 'SV-SE', 'Service DC16', '284=C', NULL, NULL, NULL, NULL, NULL, NULL)",
+                "INSERT INTO MA_ACTIVITY VALUES (711, 71, 'SV-SE', 1, 70, 1, 1, 'Byt olja@2 h', NULL, '', NULL, NULL, NULL), (712, 71, 'SV-SE', 1, 70, 1, 2, 'Byt insprutare', NULL, '284=C', NULL, NULL, NULL),"
+                + " (713, 71, 'SV-SE', 1, 70, 1, 1, 'Kontrollera DC13', NULL, '284=B!1=F', NULL, NULL, NULL)",
                 "INSERT INTO MA_COMPONENT VALUES (1, 'SV-SE', 'Motor')",
-                "INSERT INTO MA_LEVEL VALUES (1, 'SV-SE', 'Bas'), (2, 'SV-SE', 'Utokad')");
+                "INSERT INTO MA_LEVEL VALUES (1, 'S', 1, 'S1', 'SV-SE', 'Service', 'Bas'), (1, 'S', 2, 'S2', 'SV-SE', 'Service', 'Utokad')");
             TestInstall.Execute(TestInstall.Vehicles,
                 "INSERT INTO CHIN_VEHICLE (CHASSISNO, PRD_CLS, DEV_STAGE, PRU, VALID_DATE, EQUIPMENT_STR) VALUES (7890123, 'T', '4', 'SSS', '2020-06-01', '1=A&1323=D&284=B')",
                 "INSERT INTO CHIN_VEHICLE (CHASSISNO, PRD_CLS, DEV_STAGE, PRU, VALID_DATE, EQUIPMENT_STR) VALUES (8901234, 'T', '4', 'SSS', '2020-06-01', '1=A&1323=D&284=C')");
@@ -187,7 +187,8 @@ namespace MultiTests
         {
             string nav = new MAMaintenanceService().GetNavigator(Session);
             Assert.StartsWith("<MAI><Navigator>", nav);
-            Assert.Equal("Service 1 Service DC16", TestInstall.Found(nav, "heading"));
+            Assert.Contains("<heading>Service 1</heading>", nav);
+            Assert.Contains("<heading>Service DC16</heading>", nav);
             Assert.Contains("<DocId>WSM70</DocId>", nav);
         }
 
@@ -197,7 +198,8 @@ namespace MultiTests
             string document = new MAMaintenanceService().GetSection(Session, "71");
             Assert.StartsWith("<CompleteDocument><DocumentList>", document);
             Assert.Equal("Byt olja ............... 2 h Byt insprutare Kontrollera DC13", TestInstall.Found(document, "description"));
-            Assert.Equal("Motor Bas Utokad", TestInstall.Found(document, "TEXTVALUE"));
+            Assert.Contains("<heading>Motor</heading>", document);
+            Assert.Contains("<L2Heading>Utokad</L2Heading>", document);
         }
 
         [Fact]
@@ -205,11 +207,11 @@ namespace MultiTests
         {
             MAMaintenanceService maintenance = new MAMaintenanceService();
             TestInstall.UseChassi("7890123", "");
-            Assert.Equal("Service 1", TestInstall.Found(maintenance.GetNavigator(Session), "heading"));
+            Assert.DoesNotContain("Service DC16", maintenance.GetNavigator(Session));
             Assert.Equal("Byt olja ............... 2 h Kontrollera DC13", TestInstall.Found(maintenance.GetSection(Session, "71"), "description"));
 
             TestInstall.UseChassi("8901234", "");
-            Assert.Equal("Service 1 Service DC16", TestInstall.Found(maintenance.GetNavigator(Session), "heading"));
+            Assert.Contains("Service DC16", maintenance.GetNavigator(Session));
             Assert.Equal("Byt olja ............... 2 h Byt insprutare", TestInstall.Found(maintenance.GetSection(Session, "71"), "description"));
         }
     }

@@ -23,6 +23,7 @@ namespace MultiTests
         {
             Root = Path.Combine(Path.GetTempPath(), "multitests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Root, "source"));
+            Directory.CreateDirectory(Path.Combine(Root, "Spool"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             string web = Path.Combine(Repository, "005_multicdserver", "web");
             File.WriteAllText(WebConfig, File.ReadAllText(Path.Combine(web, "web.config")).Replace("/var/lib/multi", Root));

@@ -9,8 +9,7 @@ using System.Text;
 using MultiBase;
 using MultiBase.Configuration;
 using MultiBase.Resources;
-using MultiD;
-using MultiD.MDService;
+using System.Web.Services;
 using MultiReport;
 
 namespace MultiServer
@@ -23,6 +22,7 @@ namespace MultiServer
             Global.instance.init();            
         }
 
+        [WebMethod]
         public string GetPartSectionPdf(string sessionId,string maingroupNo,
                                          string subGroupNo, string secId)
         {
@@ -89,6 +89,7 @@ namespace MultiServer
         }
 
 
+        [WebMethod]
         public byte[] GetPartSectionPdfBuffer(string sessionId, string maingroupNo, string subGroupNo, string secId)
         {
 
@@ -104,7 +105,7 @@ namespace MultiServer
 
                 // The temp file name is used to be able to return the buffer data.
                 string fileName = Path.GetTempFileName() + ".pdf";
-                partSectionPdf(maingroupNo, subGroupNo, secId, fileName);                
+                fileName = partSectionPdf(maingroupNo, subGroupNo, secId, Path.GetFileName(fileName));
 
                 // Store the pdf file in a byte array. ie return PDF document as byte array
                 FileStream fStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);                    
@@ -127,6 +128,7 @@ namespace MultiServer
         /// <param name="chassiNo"></param>
         /// <param name="localNotes"></param>
         /// <returns></returns>
+        [WebMethod]
         public string GetChassiPdf(string sessionId, string chassiNo, string localNotes)
         {
             string fileName = GetTempFileName("PD");
@@ -183,6 +185,7 @@ namespace MultiServer
         /// <param name="engineNo"></param>
         /// <param name="localNotes"></param>
         /// <returns></returns>
+        [WebMethod]
         public string GetEnginePdf(string sessionId, string engineNo, string localNotes)
         {
             string fileName = GetTempFileName("PD");
@@ -243,6 +246,7 @@ namespace MultiServer
         /// <param name="subGroupNo">Part subgroup</param>
         /// <param name="secId">Level 1 part no. or text</param>
         /// <returns></returns>
+        [WebMethod]
         public string GetStandardTimesPdf(string sessionId, string maingroupNo,
                                           string subGroupNo, string secId)
         {
@@ -257,6 +261,7 @@ namespace MultiServer
             return standardTimesPdf(maingroupNoArr, subGroupNoArr, secIdArr, fileName);            
         }
 
+        [WebMethod]
         public string GetStandardTimesPdf2(string sessionId, string sectionXml)
         {
             AUtility.checkSession(this, sessionId);
@@ -359,6 +364,8 @@ namespace MultiServer
                 // ---------------------
                 ReportManager reportManger = new ReportManager(savePath, theSession.userLang,
                                                                GetFont(theSession.userLang));
+                File.WriteAllText(savePath + ".xml", standardTimesXml);
+                reportManger.printMultiPrintTimes(savePath + ".xml");
                 return savePath;
             }
             catch (Exception e)
@@ -432,6 +439,7 @@ namespace MultiServer
         /// <param name="isLandscape">Landscape orientation if true</param>
         /// <returns></returns>
 
+        [WebMethod]
         public string GetOrderPdf(string sessionId, string orderXml, string company, string language, string isLandscape)
         {
             if (orderXml == string.Empty)
@@ -472,7 +480,7 @@ namespace MultiServer
 
                 ReportManager reportManger = new ReportManager(savePath, language, GetFont(language));
 
-                reportManger.orientation = l ? ReportManager.Orientation.Landscape : ReportManager.Orientation.Book;
+                reportManger.orientation = l ? ReportManager.Orientation.Landscape : ReportManager.Orientation.Portrait;
                 reportManger.printOrder(orderXml, company);
 
                 AResources.selectLanguage(theSession.userLang);
@@ -582,6 +590,7 @@ namespace MultiServer
         /// <param name="sessionId"></param>
         /// <param name="docId"></param>
         /// <returns></returns>
+        [WebMethod]
         public string GetMaintenanceReport(string sessionId, string docId)
         {
             if (docId == string.Empty)
@@ -914,7 +923,7 @@ namespace MultiServer
             if (currCount == theSession.printoutMax)
             {
                 string fileToDelete = (string)theSession.printoutQ.Dequeue();
-                string tempSaveFileToDelete = savePath + @"\" + fileToDelete;
+                string tempSaveFileToDelete = Path.Combine(savePath, fileToDelete);
                 System.IO.FileInfo CurrentlyUsed = new System.IO.FileInfo(tempSaveFileToDelete);
 
                 CurrentlyUsed.Delete();
