@@ -161,7 +161,8 @@ namespace System.Data.OleDb
 				}
 				sql.Append(c);
 			}
-			SqliteCommand command = new SqliteCommand(sql.ToString(), mConnection.Sqlite);
+			string text = mConnection.IsText ? JetText.QuoteFileNames(sql.ToString()) : sql.ToString();
+			SqliteCommand command = new SqliteCommand(text, mConnection.Sqlite);
 			if (DbTransaction != null)
 				command.Transaction = (SqliteTransaction)DbTransaction;
 			for (int i = 0; i < count && i < mParameters.Count; i++)

@@ -1,6 +1,7 @@
 // Stand-in for System.Data.OleDb, whose Mono implementation throws NotImplementedException.
 // A Jet connection (Provider=Microsoft.Jet.OLEDB.4.0) opens the SQLite database file that its
-// Data Source names, through Mono.Data.Sqlite. Other providers (SQLOLEDB) are not available.
+// Data Source names, through Mono.Data.Sqlite. Other providers (SQLOLEDB) are not available. With
+// Extended Properties 'text' the Data Source is a folder whose fixed-width text files are tables (JetText.cs).
 // Only the members that the project calls are here.
 using System.Data.Common;
 using System.IO;
@@ -37,6 +38,11 @@ namespace System.Data.OleDb
 
 		public override string DataSource { get { return Setting("Data Source"); } }
 
+		public string Provider { get { return Setting("Provider"); } }
+
+		/// <summary>True for Jet's text driver: the tables are the text files of a folder.</summary>
+		internal bool IsText { get { return Setting("Extended Properties").StartsWith("text", StringComparison.OrdinalIgnoreCase); } }
+
 		public override string ServerVersion { get { return mSqlite == null ? "" : mSqlite.ServerVersion; } }
 
 		public override ConnectionState State { get { return mSqlite == null ? ConnectionState.Closed : mSqlite.State; } }
@@ -58,6 +64,11 @@ namespace System.Data.OleDb
 			string provider = Setting("Provider");
 			if (!provider.StartsWith("Microsoft.Jet.OLEDB", StringComparison.OrdinalIgnoreCase))
 				throw new OleDbException("The '" + provider + "' provider is not available on this machine.", 0, "");
+			if (IsText)
+			{
+				mSqlite = JetText.Open(DataSource);
+				return;
+			}
 			string file = DataSource;
 			if (!File.Exists(file))
 				throw new OleDbException("Could not find file '" + file + "'.", 0, "3024");

@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 
 using Microsoft.Win32;
 
-using LogFile;
+using LogEntry = MultiDataUpdate.LogFile.LogEntry;
 
 using MultiServer;
 using MultiBase.Common;

@@ -15,7 +15,10 @@ namespace MultiBase.Common
 			Monthly = 4,
 			OnIdle = 5,
 			AtSystemStart = 6,
-			AtLogon = 7
+			AtLogon = 7,
+			Minutely = 8,
+			Hourly = 9,
+			Yearly = 10
 		}
 
 		// True if changes have been made.

@@ -48,7 +48,7 @@ namespace MultiServer
 					mCfgFile = "sql.config";
 				} else {
 					string programPath = (string)regKey.GetValue( "sql.config" );
-					mCfgFile = Path.GetDirectoryName(programPath) + "\\sql.config";
+					mCfgFile = Path.Combine(Path.GetDirectoryName(programPath), "sql.config");
 
 					if( !File.Exists( mCfgFile ) ) {
 						throw new Exception( "Sql.config not found: " + mCfgFile );

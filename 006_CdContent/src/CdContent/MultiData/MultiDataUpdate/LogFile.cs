@@ -9,8 +9,8 @@ namespace MultiDataUpdate
 {
 	public class LogFile
 	{
-		public static string mCatalog = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
-										+ "\\MultiCdView\\MultiDataUpdate";
+		public static string mCatalog = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+										"MultiCdView", "MultiDataUpdate");
 
 		private DateTime mLogDate = DateTime.Now;
 
@@ -23,7 +23,7 @@ namespace MultiDataUpdate
 		{
 			get {
 				string dateTimeString = mLogDate.ToString("yyyyMMddHHmmss");
-				string log = String.Format( "{0}\\LOG_{1}.xml", mCatalog, dateTimeString );
+				string log = Path.Combine( mCatalog, String.Format( "LOG_{0}.xml", dateTimeString ) );
 				return log;
 			}
 		}

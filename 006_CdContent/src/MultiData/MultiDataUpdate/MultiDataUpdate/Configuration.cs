@@ -129,7 +129,7 @@ namespace MultiDataUpdate {
 			MultiBase.Common.Schedule sched = mSchedule;
 			sched.parameters = "Update";
 			sched.startingDir = (string)key.GetValue("StartDir");
-			sched.programPath = sched.startingDir + "\\" + (string)key.GetValue("ProgramName");
+			sched.programPath = Path.Combine(sched.startingDir, (string)key.GetValue("ProgramName"));
 
 			Task task = new Task();
 			bool taskFound = false;

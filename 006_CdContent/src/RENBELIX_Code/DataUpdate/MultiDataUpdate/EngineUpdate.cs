@@ -53,7 +53,7 @@ namespace MultiDataUpdate
                                                   ,"POWER_INF_TEXT"   
                                                   ,"INST_TEXT"        
                                                   ,"EQUIPMENT_STR"    
-                                                  ,"[TIMESTAMP]"      
+                                                  ,"TIMESTAMP"        
                                                   ,"CHUSER"           
                                                   ,"NATION_CDE"       
                                                   ,"Inv_date"          
@@ -182,12 +182,12 @@ namespace MultiDataUpdate
                     }
                     if(first)
                     {
-                        mSql = mSql + column + " = ?";
+                        mSql = mSql + "[" + column + "] = ?";
                         first = false;
                     }
                     else
                     {
-                        mSql = mSql + ", " + column + " = ?";
+                        mSql = mSql + ", [" + column + "] = ?";
                     }
                     parameters.Add("@" + column, OleDbType.VarChar).Value = data;
                 }
@@ -224,7 +224,7 @@ namespace MultiDataUpdate
                     {
                         data = data.Substring(0,10);
                     }
-                    first = first + ", " + column;
+                    first = first + ", [" + column + "]";
                     second = second + ", ?";
                     parameters.Add("@" + column, OleDbType.VarChar).Value = data;
                 }

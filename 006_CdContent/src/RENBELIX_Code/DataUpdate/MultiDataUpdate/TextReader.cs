@@ -37,6 +37,7 @@ namespace MultiDataUpdate
         }
         public TextFileUpdate updater
         {
+            get { return mUpdater; }
             set
             {
                 mUpdater = value;
