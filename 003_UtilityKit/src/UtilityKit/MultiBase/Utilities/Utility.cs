@@ -93,7 +93,7 @@ namespace MultiBase.Common
 		public static string MultiUtilityProgramFiles 
 		{
 			get {
-				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), @"Multi\Utility");
+				return Path.Combine(Path.DirectorySeparatorChar.ToString(), Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "Multi", "Utility");
 			}
 		}
 

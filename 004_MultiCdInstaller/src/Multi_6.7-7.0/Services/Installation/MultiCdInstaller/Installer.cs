@@ -33,9 +33,9 @@ namespace MultiCdInstaller
             get
             {
                 if ((mSetupData.AllUsers != null) && ((mSetupData.AllUsers == "1") || (mSetupData.AllUsers == "2")))
-                    return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\MultiCdView\\";
+                    return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MultiCdView") + Path.DirectorySeparatorChar;
                 else
-                    return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\MultiCdView\\";
+                    return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MultiCdView") + Path.DirectorySeparatorChar;
             }
         }
 
@@ -376,8 +376,8 @@ namespace MultiCdInstaller
 
         string IniFileLocation()
         {
-            string iniFilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
-                + "\\MultiCdView\\";
+            string iniFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                "MultiCdView") + Path.DirectorySeparatorChar;
             string iniFile = iniFilePath + "MultiCd.ini";
             if (File.Exists(iniFile))
             {
@@ -404,7 +404,7 @@ namespace MultiCdInstaller
             string iniFilePath = IniFileLocation();
             if (mSetupData.LocalDbLocation != string.Empty)
             {
-                DirectoryInfo localDbDirInfo = new DirectoryInfo(iniFilePath + "LocalDb" + "\\");
+                DirectoryInfo localDbDirInfo = new DirectoryInfo(iniFilePath + "LocalDb" + Path.DirectorySeparatorChar);
                 DirectoryInfo newLocalDirInfo = new DirectoryInfo(mSetupData.LocalDbLocation);
 
                 if (newLocalDirInfo.FullName != localDbDirInfo.FullName)
@@ -421,7 +421,7 @@ namespace MultiCdInstaller
 
             if (mSetupData.SelectionlistLocation != string.Empty)
             {
-                DirectoryInfo selectionListDirInfo = new DirectoryInfo(iniFilePath + "SelectionList" + "\\");
+                DirectoryInfo selectionListDirInfo = new DirectoryInfo(iniFilePath + "SelectionList" + Path.DirectorySeparatorChar);
                 DirectoryInfo newSelectionListDirInfo = new DirectoryInfo(mSetupData.SelectionlistLocation);
 
                 if ((newSelectionListDirInfo.FullName != selectionListDirInfo.FullName) && !newSelectionListDirInfo.Exists)
@@ -610,7 +610,7 @@ namespace MultiCdInstaller
             }
             else
             {
-                DirectoryInfo localDbDirInfo = new DirectoryInfo(iniFilePath + "LocalDb" + "\\");
+                DirectoryInfo localDbDirInfo = new DirectoryInfo(iniFilePath + "LocalDb" + Path.DirectorySeparatorChar);
                 DirectoryInfo newLocalDirInfo = new DirectoryInfo(mSetupData.LocalDbLocation);
                 if (newLocalDirInfo.FullName != localDbDirInfo.FullName)
                     initFileProfile.SetValue("LOCALDB", "DIRECTORY", mSetupData.LocalDbLocation);
@@ -629,7 +629,7 @@ namespace MultiCdInstaller
             }
             else
             {
-                DirectoryInfo selectionListDirInfo = new DirectoryInfo(iniFilePath + "SelectionList" + "\\");
+                DirectoryInfo selectionListDirInfo = new DirectoryInfo(iniFilePath + "SelectionList" + Path.DirectorySeparatorChar);
                 DirectoryInfo newSelectionListDirInfo = new DirectoryInfo(mSetupData.SelectionlistLocation);
                     
                 if (newSelectionListDirInfo.FullName != selectionListDirInfo.FullName)
@@ -653,7 +653,7 @@ namespace MultiCdInstaller
                 string reportPath;
                 if (mSetupData.ReportLocation == string.Empty)
                 {
-                    reportPath = appDataPath + "Spool\\";
+                    reportPath = appDataPath + "Spool" + Path.DirectorySeparatorChar;
                     if (!Directory.Exists(reportPath))
                     {
                         Directory.CreateDirectory(reportPath);
@@ -672,8 +672,8 @@ namespace MultiCdInstaller
                 {
                     MultiBase.Configuration.AServerConfig.instance().CatalogDataSourcePath = mSetupData.CatalogDataPath;
                     // Set pictures path
-                    MultiBase.Configuration.AServerConfig.instance().PicturesLocalPath = mSetupData.CatalogDataPath + "Pictures\\";
-                    MultiBase.Configuration.AServerConfig.instance().PicturesSourcePath = mSetupData.CatalogDataPath + "Pictures\\";
+                    MultiBase.Configuration.AServerConfig.instance().PicturesLocalPath = mSetupData.CatalogDataPath + "Pictures" + Path.DirectorySeparatorChar;
+                    MultiBase.Configuration.AServerConfig.instance().PicturesSourcePath = mSetupData.CatalogDataPath + "Pictures" + Path.DirectorySeparatorChar;
                 }
                 else
                 {
@@ -681,15 +681,15 @@ namespace MultiCdInstaller
                     {
                         MultiBase.Configuration.AServerConfig.instance().CatalogDataSourcePath = mSetupData.CatalogDataPath;
                         // Set pictures path
-                        MultiBase.Configuration.AServerConfig.instance().PicturesLocalPath = mSetupData.CatalogDataPath + "Pictures\\";
-                        MultiBase.Configuration.AServerConfig.instance().PicturesSourcePath = mSetupData.CatalogDataPath + "Pictures\\";
+                        MultiBase.Configuration.AServerConfig.instance().PicturesLocalPath = mSetupData.CatalogDataPath + "Pictures" + Path.DirectorySeparatorChar;
+                        MultiBase.Configuration.AServerConfig.instance().PicturesSourcePath = mSetupData.CatalogDataPath + "Pictures" + Path.DirectorySeparatorChar;
                     }
                 }
                 if (!multiIsInstalled) //Always change Servinfo path withh fresh installation
                 {
                     MultiBase.Configuration.AServerConfig.instance().ServiceInfoLocalSourcePath = mSetupData.ServinfoDataPath;
                     MultiBase.Configuration.AServerConfig.instance().ServiceInfoSourcePath = mSetupData.ServinfoDataPath;
-                    MultiBase.Configuration.AServerConfig.instance().ServiceInfoPicturePath = mSetupData.ServinfoDataPath + "Pictures\\";
+                    MultiBase.Configuration.AServerConfig.instance().ServiceInfoPicturePath = mSetupData.ServinfoDataPath + "Pictures" + Path.DirectorySeparatorChar;
                 }
                 else
                 {
@@ -697,7 +697,7 @@ namespace MultiCdInstaller
                     {
                         MultiBase.Configuration.AServerConfig.instance().ServiceInfoLocalSourcePath = mSetupData.ServinfoDataPath;
                         MultiBase.Configuration.AServerConfig.instance().ServiceInfoSourcePath = mSetupData.ServinfoDataPath;
-                        MultiBase.Configuration.AServerConfig.instance().ServiceInfoPicturePath = mSetupData.ServinfoDataPath + "Pictures\\";
+                        MultiBase.Configuration.AServerConfig.instance().ServiceInfoPicturePath = mSetupData.ServinfoDataPath + "Pictures" + Path.DirectorySeparatorChar;
                     }
                 }
 
@@ -721,9 +721,9 @@ namespace MultiCdInstaller
                     string fileName = appDataPath + "TraceFile.log";
                     MultiBase.Configuration.AServerConfig.instance().TraceFileName = fileName;
                 }
-                MultiBase.Configuration.AServerConfig.instance().HelpFilePath = mSetupData.TargetDir + "Help\\";
-                MultiBase.Configuration.AServerConfig.instance().ReleaseNotesPath = mSetupData.TargetDir + "ReleaseNotes\\";
-                MultiBase.Configuration.AServerConfig.instance().UserManualPath = mSetupData.TargetDir + "UserManuals\\";
+                MultiBase.Configuration.AServerConfig.instance().HelpFilePath = mSetupData.TargetDir + "Help" + Path.DirectorySeparatorChar;
+                MultiBase.Configuration.AServerConfig.instance().ReleaseNotesPath = mSetupData.TargetDir + "ReleaseNotes" + Path.DirectorySeparatorChar;
+                MultiBase.Configuration.AServerConfig.instance().UserManualPath = mSetupData.TargetDir + "UserManuals" + Path.DirectorySeparatorChar;
 
                 MultiBase.Configuration.AServerConfig.Save();
   
@@ -790,8 +790,8 @@ namespace MultiCdInstaller
             String s = path;
             if (path == null)
                 return string.Empty;
-            if (!path.EndsWith(@"\"))
-                s += @"\";
+            if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                s += Path.DirectorySeparatorChar;
             if (path.StartsWith(@"\") && !path.StartsWith(@"\\"))
                 s = @"\" + s;
             return s;
