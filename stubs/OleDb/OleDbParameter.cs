@@ -17,18 +17,13 @@ namespace System.Data.OleDb
 
 	public sealed class OleDbParameter : DbParameter
 	{
-		private ParameterDirection mDirection = ParameterDirection.Input;
-		private DataRowVersion mSourceVersion = DataRowVersion.Current;
-		private string mParameterName = "";
-		private string mSourceColumn = "";
-
 		public OleDbParameter()
 		{
 		}
 
 		public OleDbParameter(string name, OleDbType dataType)
 		{
-			mParameterName = name;
+			ParameterName = name;
 			OleDbType = dataType;
 		}
 
@@ -42,35 +37,19 @@ namespace System.Data.OleDb
 
 		public override DbType DbType { get; set; }
 
-		public override ParameterDirection Direction
-		{
-			get { return mDirection; }
-			set { mDirection = value; }
-		}
+		public override ParameterDirection Direction { get; set; } = ParameterDirection.Input;
 
 		public override bool IsNullable { get; set; }
 
-		public override string ParameterName
-		{
-			get { return mParameterName; }
-			set { mParameterName = value; }
-		}
+		public override string ParameterName { get; set; } = "";
 
 		public override int Size { get; set; }
 
-		public override string SourceColumn
-		{
-			get { return mSourceColumn; }
-			set { mSourceColumn = value; }
-		}
+		public override string SourceColumn { get; set; } = "";
 
 		public override bool SourceColumnNullMapping { get; set; }
 
-		public override DataRowVersion SourceVersion
-		{
-			get { return mSourceVersion; }
-			set { mSourceVersion = value; }
-		}
+		public override DataRowVersion SourceVersion { get; set; } = DataRowVersion.Current;
 
 		public override object Value { get; set; }
 

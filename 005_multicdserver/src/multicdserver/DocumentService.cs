@@ -350,10 +350,10 @@ namespace MultiServer
 
 
 
+
+
+
         [WebMethod]
-
-
-
         public string SearchComponent(string sessionId, string searchStr, string mainGroups)
         {
             AUtility.checkSession(this, sessionId);

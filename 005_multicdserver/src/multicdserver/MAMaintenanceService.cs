@@ -55,7 +55,6 @@ namespace MultiServer
 		}
 
         [WebMethod]
-
         public string GetSection(string sessionId, string docId)
         {
             AUtility.checkSession(this, sessionId);
