@@ -15,7 +15,7 @@ using Xunit;
 namespace MultiTests
 {
     /// <summary>
-    /// A folder served by a local FTP server (Debian's python3-pyftpdlib) on 127.0.0.1.
+    /// A folder served by a local FTP server (Debian's python3-pyftpdlib) on 127.0.0.1 that lists its files newest first.
     /// </summary>
     public sealed class FtpServer : IDisposable
     {
@@ -30,8 +30,8 @@ namespace MultiTests
             free.Start();
             Port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            mProcess = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-                string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -u multi -P secret -d {1}", Port, Folder)) { UseShellExecute = false, RedirectStandardError = true });
+            mProcess = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-c \"import os, runpy; listdir = os.listdir; os.listdir = lambda p: sorted(listdir(p), reverse=True);"
+                + string.Format(" runpy.run_module('pyftpdlib', run_name='__main__')\" -i 127.0.0.1 -p {0} -u multi -P secret -d {1}", Port, Folder)) { UseShellExecute = false, RedirectStandardError = true });
             for (int i = 0; i < 100; i++)
             {
                 try
@@ -188,13 +188,15 @@ namespace MultiTests
         [Fact]
         public void UpdateImportsVehiclesEnginesAndPartsListsOnce()
         {
-            DateTime date = NewArchiveDate();
+            // an older archive of a vehicle, listed after the newer one
+            DateTime older = NewArchiveDate(), date = NewArchiveDate();
+            mFtp.PutZip(Archive(older, "CH_EU.zip"), Archive(older, "CH_EU.xml"), "<NewDataSet>" + Vehicle("9100001", "SSA", "Old") + "</NewDataSet>", older);
             string vehicles = Archive(date, "CH_EU");
             mFtp.PutZip(vehicles + ".zip", vehicles + ".xml",
                 "<NewDataSet>" + Vehicle("9100001", "SSS", "Crane\nTank") + Vehicle("9100002", "SSS", "New crane") + "</NewDataSet>", date);
             string engines = Archive(date, "IM_IM");
             mFtp.PutZip(engines + ".zip", engines + ".xml",
-                "<NewDataSet><Table><ENGINE_NO>9100009</ENGINE_NO><DESCR>DC13 marin</DESCR><PRD_CLS>E</PRD_CLS><TIMESTAMP>2026-11-30T12:00:00</TIMESTAMP></Table></NewDataSet>", date);
+                "<NewDataSet><Table><ENGINE_NO>9100009</ENGINE_NO><DESCR>DC13 marin</DESCR><PRD_CLS>E</PRD_CLS><TIMESTAMP>2026-11-30T12:00:00</TIMESTAMP><Inv_date>2026-11-15T00:00:00</Inv_date></Table></NewDataSet>", date);
             PutPartsLists(date.ToUniversalTime());
 
             Assert.Equal(0, Run("Update"));
@@ -208,7 +210,7 @@ namespace MultiTests
             Assert.Equal("9100001:SSS:1=A&284=B:2026-11-01 9100002:SSS:1=A&284=B:2026-11-01",
                 Query("Chassi/ChassiEU.mdb", "SELECT CHASSISNO || ':' || PRU || ':' || EQUIPMENT_STR || ':' || VALID_DATE FROM CHIN_VEHICLE WHERE CHASSISNO IN (9100001, 9100002) ORDER BY CHASSISNO"));
             Assert.Equal("Crane Tank New crane", Query("Chassi/Chassi.mdb", "SELECT LOC_MOD_TEXT FROM CHIN_LOCAL_MODIFICATION WHERE CHASSISNO IN (9100001, 9100002) ORDER BY RowNo"));
-            Assert.Equal("DC13 marin:2026-11-30", Query("Chassi/ChassiIM.mdb", "SELECT DESCR || ':' || [TIMESTAMP] FROM CHIN_ENGINE"));
+            Assert.Equal("DC13 marin:2026-11-30:2026-11-15", Query("Chassi/ChassiIM.mdb", "SELECT DESCR || ':' || [TIMESTAMP] || ':' || Inv_date FROM CHIN_ENGINE"));
             // the parts lists, a repeated sell part once
             Assert.Equal("1111111:1111112:*:1:Ny gänga 1111112:::2:", Query("Catalog/Multi.mdb",
                 "SELECT SupersededPartNo || ':' || ifnull(SupersededByPartNo, '') || ':' || ifnull(SupersessionCode, '') || ':' || Quant || ':' || ifnull(Remark, '') FROM RADAB_REPLACEMENT"));

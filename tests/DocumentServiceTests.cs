@@ -34,7 +34,10 @@ namespace MultiTests
             File.WriteAllText(Path.Combine(doc, "EL2.xml"), Element2);
             File.WriteAllText(Path.Combine(doc, "EL3.xml"), Element3);
             PdfDocumentBuilder pdf = new PdfDocumentBuilder();
-            pdf.AddPage(PageSize.A4).AddText("Motorrenovering: byt oljefilter och packning", 12, new PdfPoint(25, 700), pdf.AddStandard14Font(Standard14Font.Helvetica));
+            PdfDocumentBuilder.AddedFont font = pdf.AddStandard14Font(Standard14Font.Helvetica);
+            PdfPageBuilder page = pdf.AddPage(PageSize.A4);
+            page.AddText("Motorrenovering: byt oljefilter och packning", 12, new PdfPoint(25, 700), font);
+            page.AddText("Kontrollera ventilerna", 12, new PdfPoint(25, 680), font);
             File.WriteAllBytes(Path.Combine(wsm, "WSM70_sv-se.pdf"), pdf.Build());
 
             TestInstall.Execute(TestInstall.Catalog,
@@ -151,6 +154,8 @@ namespace MultiTests
             string found = mService.SearchMimerText(Session, "oljefilter", "", "", "false");
             Assert.Equal("EL1", TestInstall.Found(found, "description_chronicle_id"));
             Assert.Equal("WSM70", TestInstall.Found(found, "DocId"));
+            // the last word of a line of the PDF
+            Assert.Equal("WSM70", TestInstall.Found(mService.SearchMimerText(Session, "packning", "", "", "false"), "DocId"));
 
             // literal: the words as they stand, in the main group
             found = mService.SearchMimerText(Session, "Byt oljefilter", "70", "", "true");

@@ -30,7 +30,8 @@ namespace MultiTests
                 + " (80, 10, 1, 1, '1', '8011111', 'EB81', 2), (80, 10, 1, 2, '2', '8022222', 'EB82', 1)",
                 "INSERT INTO SACS_PART_DESCRIPTION VALUES ('8011111', 'SV-SE', 'Skruv80'), ('8011111', 'EN-GB', 'Screw80'), ('8022222', 'SV-SE', 'Bricka80')",
                 "INSERT INTO STAM_STDTIMES (STIMID, MAINGROUP_NR, SUBGROUP_NR, TIME_NR, TYPE, SERIE, CHECKNO, OPTYPE, VAR, STANDARDTIME, TU, PU, DESC_ID, WO_ID)"
-                + " VALUES (801, 80, 10, 1, 'A', 'D', 'C8', 'R', '1', 1.5, 2, 3, 8000, 8100)",
+                + " VALUES (801, 80, 10, 1, 'A', 'D', 'C8', 'R', '1', 1.5, 2, 3, 8000, 8100), (802, 80, 10, 2, 'A', 'D', 'C9', 'R', '1', 2.5, 2, 3, 8000, 8100)",
+                "INSERT INTO Multi_Filter_Trie VALUES ('ST', 80, NULL, CAST('80100001' || char(9) || '284=B' || char(10) || '80100002' || char(9) || '284=C' AS BLOB))",
                 "INSERT INTO STAM_TEXT VALUES (8000, 'SV-SE', 'Byta olja 80'), (8100, 'SV-SE', 'Arbete80')",
                 "INSERT INTO MA_DOCUMENT VALUES (81, 'SV-SE', 'Service 80', '', NULL, 'Alla', 'Varje år', NULL, NULL, NULL)",
                 "INSERT INTO MA_ACTIVITY VALUES (811, 81, 'SV-SE', 8, 80, 8, 8, 'Byt oljefilter@1 h', NULL, '', NULL, NULL, NULL)",
@@ -39,7 +40,7 @@ namespace MultiTests
             TestInstall.Execute(TestInstall.Vehicles,
                 "INSERT INTO CHIN_VEHICLE (CHASSISNO, PRD_CLS, DEV_STAGE, PRU, CHASSI_TYPE, EQUIPMENT_STR) VALUES (9012345, 'T', '4', 'SSS', 'R450', '1=A&1323=D&284=B')");
             TestInstall.Execute(TestInstall.Engines,
-                "INSERT INTO CHIN_ENGINE (ENGINE_NO, DESCR, DEV_STAGE, PRD_CLS, EQUIPMENT_STR) VALUES (9000001, 'DC9 marine', '3', 'E', '1=F&284=A')");
+                "INSERT INTO CHIN_ENGINE (ENGINE_NO, DESCR, DEV_STAGE, PRD_CLS, EQUIPMENT_STR) VALUES (9000001, 'DC9 marine', '3', 'E', '1=F&284=A'), (9000002, 'DC13 marine', '3', 'E', '1=G')");
             TestInstall.Execute(TestInstall.Chassi,
                 "INSERT INTO CHIN_ENGINE_ENDUSER VALUES ('9000001', 'Fiske AB')",
                 "INSERT INTO CHIN_VARIANT VALUES ('4', 'T', 'SV-SE', 'FPC-284', 'B', '80', 'Motor', 'DC9 lastbil', 'Y', NULL, NULL)",
@@ -118,6 +119,8 @@ namespace MultiTests
             Assert.Contains("80 Motor80 IM Motor DC9 marin", text);
 
             Assert.Contains("Kontrollera", Text(mService.GetEnginePdf(Session, "9000001", "Kontrollera")));
+            // equipment without a description
+            Assert.Contains("Engine type: DC13 marine", Text(mService.GetEnginePdf(Session, "9000002", "")));
         }
 
         [Fact]
@@ -127,6 +130,10 @@ namespace MultiTests
             Assert.Contains("Standard times", text);
             Assert.Contains("8010 1-C8 R 1 Byta olja 80 Arbete80", text);
             Assert.Contains("2 3", text);
+            // the selected vehicle's valid times only
+            TestInstall.UseChassi("9012345", "");
+            Assert.Contains("8010 1-C8", Text(mService.GetStandardTimesPdf(Session, "80", "10", "1")));
+            Assert.DoesNotContain("C9", Text(mService.GetStandardTimesPdf(Session, "80", "10", "2")));
 
             string time = "<LIST><ST><S><MGRP>80</MGRP><SGRP>10</SGRP><TIMENO>1</TIMENO><CHECKNO>C8</CHECKNO><WORKDESC>Byta olja 80</WORKDESC>"
                 + "<STANDARDTIME>1.5</STANDARDTIME></S></ST></LIST>";

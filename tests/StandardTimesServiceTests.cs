@@ -31,10 +31,11 @@ namespace MultiTests
                 "INSERT INTO SACS_SECTION (MAINGROUP_NR, SUBGROUP_NR, SECTION_NR) VALUES (60, 30, 1)",
                 "INSERT INTO SACS_SECTION_ROW (MAINGROUP_NR, SUBGROUP_NR, SECTION_NR, SECTION_ROW_NR, PART_NR, QUANT_A, MultiTagg) VALUES"
                 + " (60, 30, 1, 1, '6011111', 1, NULL), (60, 30, 1, 2, '6022222', 2, '284=B'), (60, 30, 1, 3, '6033333', 1, '284=C')",
-                "INSERT INTO SACS_PART_DESCRIPTION VALUES ('6011111', 'SV-SE', 'Skruv'), ('6022222', 'SV-SE', 'Oljefilter'), ('6033333', 'SV-SE', 'Packning')",
-                "INSERT INTO MP_PARTS VALUES (60, 10, 1, 60, 30, 1, 1, NULL), (60, 10, 1, 60, 30, 1, 2, NULL), (60, 10, 2, 60, 30, 1, 3, '1')",
+                "INSERT INTO SACS_SECTION_ROW (MAINGROUP_NR, SUBGROUP_NR, SECTION_NR, SECTION_ROW_NR, PART_NR, QUANT_B) VALUES (60, 30, 1, 4, '6044444', 3)",
+                "INSERT INTO SACS_PART_DESCRIPTION VALUES ('6011111', 'SV-SE', 'Skruv'), ('6022222', 'SV-SE', 'Oljefilter'), ('6033333', 'SV-SE', 'Packning'), ('6044444', 'SV-SE', 'Mutter')",
+                "INSERT INTO MP_PARTS VALUES (60, 10, 1, 60, 30, 1, 1, NULL), (60, 10, 1, 60, 30, 1, 2, NULL), (60, 10, 2, 60, 30, 1, 3, '1'), (60, 10, 2, 60, 30, 1, 4, NULL)",
                 "INSERT INTO RADAB_SELL_PARTS VALUES ('6011111'), ('6022222')",
-                "INSERT INTO GLASS_SELL_PARTS VALUES ('6033333')",
+                "INSERT INTO GLASS_SELL_PARTS VALUES ('6033333'), ('6044444')",
                 "INSERT INTO SACS_ECO_EXCLUDE VALUES (13, 60, 30, 1, 1)",
                 "INSERT INTO Multi_Filter_Trie VALUES ('ST', 60, NULL, CAST('60100001' || char(9) || '1=A' || char(10) || '60100002' || char(9) || '284=C' || char(10) || '60110001' || char(9) AS BLOB)),"
                 + " ('ST', 61, NULL, CAST('61200001' || char(9) AS BLOB)), ('MP', 60, NULL, CAST('60100001' || char(9) || char(10) || '60100002' || char(9) || '284=C' AS BLOB)),"
@@ -149,8 +150,11 @@ namespace MultiTests
             Assert.Equal("1.5 1.8", TestInstall.Found(package, "STANDARDTIME"));
             Assert.DoesNotContain("<SR>", mMenuPricing.GetSection(Session, "60", "10", "2"));
 
+            // a part whose quantity is only in QUANT_B
             new UserService().Login("user", "secret", "sv-se@SLA");
-            Assert.Equal("Packning", TestInstall.Found(mMenuPricing.GetSection(Session, "60", "10", "2"), "TEXTVALUE"));
+            package = mMenuPricing.GetSection(Session, "60", "10", "2");
+            Assert.Contains("<TEXTVALUE>Packning</TEXTVALUE>", package);
+            Assert.Equal("3", TestInstall.Found(package, "QUANT_B"));
         }
 
         [Fact]

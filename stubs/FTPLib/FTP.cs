@@ -57,7 +57,7 @@ namespace FTPLib
 				mClient.SetWorkingDirectory(path);
 		}
 
-		/// <summary>The names of the files in the working directory that match the mask (* and ?).</summary>
+		/// <summary>The names of the files in the working directory that match the mask (* and ?), in ordinal order.</summary>
 		public ArrayList List(string mask)
 		{
 			Regex pattern = new Regex("^" + Regex.Escape(mask).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
@@ -67,6 +67,7 @@ namespace FTPLib
 				if (item.Type == FtpObjectType.File && pattern.IsMatch(item.Name))
 					names.Add(item.Name);
 			}
+			names.Sort(StringComparer.Ordinal);
 			return names;
 		}
 

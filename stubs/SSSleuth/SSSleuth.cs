@@ -10,6 +10,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using UglyToad.PdfPig;
+using UglyToad.PdfPig.DocumentLayoutAnalysis.TextExtractor;
 
 namespace SSFilter
 {
@@ -87,7 +88,7 @@ namespace SSSleuthDotNet
 			if (path.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
 			{
 				using (PdfDocument pdf = PdfDocument.Open(path))
-					return string.Join("\n", pdf.GetPages().Select(p => p.Text).ToArray());
+					return string.Join("\n", pdf.GetPages().Select(p => ContentOrderTextExtractor.GetText(p)).ToArray());
 			}
 			return Regex.Replace(File.ReadAllText(path), "<[^>]*>", " ");
 		}

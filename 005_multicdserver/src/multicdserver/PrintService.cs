@@ -348,7 +348,7 @@ namespace MultiServer
                     m.mSubgroups = maingroupsReader.subgroups;                    
                 }
 
-                DService service = new DService(this, DAccessor.PartSectionName());
+                DService service = new DService(this, DAccessor.StandardTimeName());
                 STDStandardTimes dStandardTimes= new STDStandardTimes(service);
                 ASession theSession = ASession.instance();
 

@@ -192,6 +192,12 @@ namespace MultiServer
 				if (quant == "")
 					quant =  sectionRowRow ["QUANT_A"].ToString();
 				if (quant == "")
+					quant =  sectionRowRow ["QUANT_B"].ToString();
+				if (quant == "")
+					quant =  sectionRowRow ["QUANT_C"].ToString();
+				if (quant == "")
+					quant =  sectionRowRow ["QUANT_D"].ToString();
+				if (quant == "")
 					quant = "1";
 
 				string partNo = sectionRowRow ["PART_NR"].ToString();

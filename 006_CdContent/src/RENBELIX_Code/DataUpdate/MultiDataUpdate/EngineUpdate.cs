@@ -79,7 +79,7 @@ namespace MultiDataUpdate
                                               ,"WARR_DAT"  
                                               ,"MOUNT_PER"  
                                               ,"TVC_DAT"  
-                                              ,"INV_DATE"   
+                                              ,"Inv_date"   
                                               ,"TIMESTAMP"      
                                              };
 

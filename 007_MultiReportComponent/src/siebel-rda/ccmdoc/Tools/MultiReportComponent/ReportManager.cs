@@ -739,9 +739,9 @@ namespace MultiReport {
 			StringReader c            = new StringReader(maingroupsXml);
 			XmlTextReader t           = new XmlTextReader(c);
 			mDs.ReadXml(t, XmlReadMode.InferSchema);
+			verifyColumnEngine();
 			DataTable tblDescr        = mDs.Tables["Description"];
 			DataTable tblMainGrp      = mDs.Tables["MainGroup"];
-			verifyColumnEngine();
 			string blank              = "[blank for A/M]";
 			foreach (DataRow r in tblMainGrp.Rows) {
 				string textvalue      = GetValue(tblMainGrp, r, "ENGINE_TEXT");
