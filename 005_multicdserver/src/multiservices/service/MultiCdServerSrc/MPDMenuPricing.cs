@@ -188,7 +188,17 @@ namespace MultiServer
 				string sectionNo_section = string.Format("{0:D4}", Convert.ToInt32(sectionRowRow ["SECTION_NR"].ToString()));
 				string indexDummy_section = maingroupNo_section + subGroupNo_section + sectionNo_section;
 
-				string quant = GetQuantity(sectionRowRow);
+				string quant = sectionRowRow ["QTY"].ToString();
+				if (quant == "")
+					quant =  sectionRowRow ["QUANT_A"].ToString();
+				if (quant == "")
+					quant =  sectionRowRow ["QUANT_B"].ToString();
+				if (quant == "")
+					quant =  sectionRowRow ["QUANT_C"].ToString();
+				if (quant == "")
+					quant =  sectionRowRow ["QUANT_D"].ToString();
+				if (quant == "")
+					quant = "1";
 
 				string partNo = sectionRowRow ["PART_NR"].ToString();
 				string quantPart = quant + ":" + partNo;
@@ -233,7 +243,19 @@ namespace MultiServer
 							sectionRowRow.Delete();
 						else
 						{
-							string quant = GetQuantity(sectionRowRow);
+							string quant = sectionRowRow ["QTY"].ToString();
+							if (quant == "")
+							{
+								quant =  sectionRowRow ["QUANT_A"].ToString();
+								if (quant == "")
+									quant =  sectionRowRow ["QUANT_B"].ToString();
+								if (quant == "")
+									quant =  sectionRowRow ["QUANT_C"].ToString();
+								if (quant == "")
+									quant =  sectionRowRow ["QUANT_D"].ToString();
+							}
+							if (quant == "")
+								quant = "1";
 							
 							string partNo = sectionRowRow ["PART_NR"].ToString();
 
@@ -377,23 +399,6 @@ namespace MultiServer
 			}
 			
 			return dataSet.GetXml();
-		}
-
-		// The quantity of a package part: QTY, else the first of QUANT_A to QUANT_D, else 1
-		private static string GetQuantity(DataRow sectionRowRow)
-		{
-			string quant = sectionRowRow ["QTY"].ToString();
-			if (quant == "")
-				quant =  sectionRowRow ["QUANT_A"].ToString();
-			if (quant == "")
-				quant =  sectionRowRow ["QUANT_B"].ToString();
-			if (quant == "")
-				quant =  sectionRowRow ["QUANT_C"].ToString();
-			if (quant == "")
-				quant =  sectionRowRow ["QUANT_D"].ToString();
-			if (quant == "")
-				quant = "1";
-			return quant;
 		}
 
 		private void FillSOrderExcludeLists()
