@@ -18,7 +18,8 @@ namespace MultiTests
                 "INSERT INTO CHIN_VEHICLE (CHASSISNO, PRD_CLS, DEV_STAGE, PRU, VALID_DATE, CUR_ENG_NO, HDL_ECONO, EQUIPMENT_STR, SUPPRESS_EQUIPMENT_STR, END_WARRANTY, FFU_NO, CUST_EQP_BUS, VIN)"
                 + " VALUES (1234567, 'T', '4', 'SSS', '2020-05-01', '5012345', '12', '1=A&1323=D&284=B', '376', '20251231', '4711', 'ZZC-1', 'YS2T1234567')",
                 "INSERT INTO CHIN_VEHICLE (CHASSISNO, PRD_CLS, DEV_STAGE, PRU, CUR_ENG_NO, EQUIPMENT_STR, FFU_NO)"
-                + " VALUES (2345678, 'T', '4', 'SSS', '5099999', '1=A&1323=D&284=C', '4712')");
+                + " VALUES (2345678, 'T', '4', 'SSS', '5099999', '1=A&1323=D&284=C', '4712')",
+                "INSERT INTO CHIN_VEHICLE (CHASSISNO, PRD_CLS, DEV_STAGE, PRU, EQUIPMENT_STR) VALUES (3456780, 'T', '4', 'SSS', '1=A&284=B&284=B')");
             TestInstall.Execute(TestInstall.Chassi,
                 "INSERT INTO CHIN_LOCAL_MODIFICATION VALUES (1, 1234567, 1, 'Extra tank')",
                 "INSERT INTO CHIN_NSV VALUES (1234567, 'NSV 42')",
@@ -93,9 +94,13 @@ namespace MultiTests
             // the documents of the variants that the vehicle has
             Assert.Contains("<FFU_DOCID>VAR1</FFU_DOCID>", mService.GetChassi(Session, "2345678"));
 
+            // an equipment code twice
+            Assert.Contains("<Design>DC13</Design>", mService.GetChassi(Session, "3456780"));
+
             ASoapException e = Assert.Throws<ASoapException>(() => mService.GetChassi(Session, "999"));
             Assert.Equal(1002, e.Code);
             Assert.Equal("Chassi not found: 999", e.Message);
+            Assert.Equal(1002, Assert.Throws<ASoapException>(() => mService.GetChassi(Session, "12AB")).Code);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Win32;
 using MultiServer;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
@@ -33,6 +34,10 @@ namespace MultiTests
             File.WriteAllText(Path.Combine(doc, "EL1.xml"), Element1);
             File.WriteAllText(Path.Combine(doc, "EL2.xml"), Element2);
             File.WriteAllText(Path.Combine(doc, "EL3.xml"), Element3);
+            // in a language without a filter trie
+            Directory.CreateDirectory(Path.Combine(TestInstall.Servinfo, "Doc", "en-gb"));
+            Directory.CreateDirectory(Path.Combine(TestInstall.Servinfo, "WSM", "en-gb"));
+            File.WriteAllText(Path.Combine(TestInstall.Servinfo, "Doc", "en-gb", "EL1.xml"), Element1.Replace("Byt oljefilter", "Change the oil filter"));
             PdfDocumentBuilder pdf = new PdfDocumentBuilder();
             PdfDocumentBuilder.AddedFont font = pdf.AddStandard14Font(Standard14Font.Helvetica);
             PdfPageBuilder page = pdf.AddPage(PageSize.A4);
@@ -138,6 +143,8 @@ namespace MultiTests
             Assert.Contains("</a>Reparation</h2>", html);
 
             Assert.DoesNotContain("toc", mService.GetDocElementListHtml(Session, "EL1.xml;EL2.xml", "true", "Motor"));
+            // an element without content
+            Assert.DoesNotContain("tocrow", mService.GetDocElementListHtml(Session, "EL3.xml", "false", "Hytt"));
         }
 
         [Fact]
@@ -162,9 +169,31 @@ namespace MultiTests
             Assert.Equal("EL1", TestInstall.Found(found, "description_chronicle_id"));
             Assert.Equal("", TestInstall.Found(found, "DocId"));
             Assert.DoesNotContain("EL1", mService.SearchMimerText(Session, "Byt oljefilter", "71", "", "true"));
+            Assert.DoesNotContain("EL1", mService.SearchMimerText(Session, "Byt oljefilter", "71;72", "", "true"));
+            Assert.Contains("EL1", mService.SearchMimerText(Session, "Byt oljefilter", "70;71", "", "true"));
 
             // a component code of a section heading
             Assert.Equal("EL2", TestInstall.Found(mService.SearchMimerText(Session, "E15", "", "", "false"), "description_chronicle_id"));
+
+            // without the registry key of the install
+            RegistryKey key = TestInstall.Key;
+            string[] names = key.GetValueNames();
+            object[] values = Array.ConvertAll(names, n => key.GetValue(n));
+            Registry.LocalMachine.DeleteSubKeyTree(@"Software\Ixrano\MultiCdView");
+            try
+            {
+                Assert.Equal("EL1", TestInstall.Found(mService.SearchMimerText(Session, "oljefilter", "", "", "false"), "description_chronicle_id"));
+            }
+            finally
+            {
+                key = Registry.LocalMachine.CreateSubKey(@"Software\Ixrano\MultiCdView");
+                for (int i = 0; i < names.Length; i++)
+                    key.SetValue(names[i], values[i]);
+            }
+
+            // a language without a filter trie: no section is cut
+            new UserService().Login("user", "secret", "en-gb");
+            Assert.Equal("EL1", TestInstall.Found(mService.SearchMimerText(Session, "filter", "", "", "false"), "description_chronicle_id"));
         }
 
         [Fact]

@@ -44,7 +44,8 @@ namespace MultiTests
                 "INSERT INTO RADAB_SELL_PARTS VALUES ('5011111'), ('5022222'), ('5011113')",
                 "INSERT INTO GLASS_SELL_PARTS VALUES ('5033333'), ('5099999')",
                 "INSERT INTO RADAB_REPLACEMENT VALUES (5011111, 5011112, '*', '1', NULL, '1', 'SKRUV'), (5011112, 5011113, '*', '1', 'Ny gänga', '1', 'SKRUV'),"
-                + " (5011113, 5011114, NULL, '2', NULL, '1', 'SKRUV')",
+                + " (5011113, 5011114, NULL, '2', NULL, '1', 'SKRUV'), (5021111, 5021112, '*', '1', NULL, '1', 'A'), (5021112, 5021113, '*', '1', NULL, '1', 'B'),"
+                + " (5021113, 5021111, '*', '1', NULL, '1', 'C')",
                 "INSERT INTO GLASS_REPLACEMENT VALUES (5011111, 5099999, NULL, '1', NULL, '1', 'SCREW')",
                 "INSERT INTO Multi_Filter_Trie VALUES ('PC', 50, NULL, CAST('50100001' || char(9) || '1=A' || char(10) || '50100002' || char(9) || '284=C' || char(10)"
                 + " || '50110001' || char(9) || char(10) || '50120001' || char(9) AS BLOB)), ('PC', 51, NULL, CAST('51200001' || char(9) AS BLOB))");
@@ -155,6 +156,8 @@ namespace MultiTests
             Assert.Contains("<root><CHILD><superSeededByPartNo>5011112</superSeededByPartNo><supersessionCode>*</supersessionCode>", tree);
             Assert.Contains("<CHILD><superSeededByPartNo>5011113</superSeededByPartNo><supersessionCode>*</supersessionCode><quant>1</quant><remark>Ny gänga</remark>"
                 + "<partDescription>SKRUV</partDescription><SELL>5011113</SELL><CHILD><superSeededByPartNo>5011114</superSeededByPartNo><quant>2</quant>", tree);
+            // three parts that supersede each other in a loop
+            Assert.Contains("Unvalid reference for partno: 5021111", Assert.Throws<ACdException>(() => mService.GetReplacementsTree(Session, "5021111")).ToString());
 
             new UserService().Login("user", "secret", "sv-se@SLA");
             Assert.Contains("<root><CHILD><superSeededByPartNo>5099999</superSeededByPartNo><quant>1</quant><partDescription>SCREW</partDescription><SELL>5099999</SELL></CHILD></root>",

@@ -91,6 +91,12 @@ namespace MultiTests
             string copy = Path.Combine(TestInstall.Root, "buffer.pdf");
             File.WriteAllBytes(copy, buffer);
             Assert.Equal(text, Text(copy));
+            // the buffer's print is a print of its own in the spool, queued for its cleanup
+            string queued = (string)ASession.instance().printoutQ.ToArray().Last();
+            Assert.NotEqual(Path.GetFileName(pdf), queued);
+            Assert.Equal(buffer, File.ReadAllBytes(AServerConfig.instance().ReportPath + queued));
+            // two prints in the same second
+            Assert.NotEqual(mService.GetPartSectionPdf(Session, "80", "10", "1"), mService.GetPartSectionPdf(Session, "80", "10", "1"));
 
             Assert.Throws<ACdException>(() => mService.GetPartSectionPdf(Session, "80", "", "1"));
         }

@@ -22,6 +22,8 @@ namespace MultiTests
                 times + "(603, 60, 10, 2, 2, 'A', 'D', 'C2', '1', 0.7, 6001, 6101, 6201, NULL)",
                 times + "(604, 60, 11, 1, 1, 'B', 'D', 'C3', '1', 2.0, 6001, 6101, 6201, NULL)",
                 times + "(605, 61, 20, 1, 1, 'A', 'D', 'C4', '1', 3.0, 6002, 6102, 6202, NULL)",
+                times + "(621, 62, 10, 1, 1, 'A', 'D', 'C5', '1', 1.0, 6003, 6103, NULL, NULL), (622, 62, 10, 1, 1, 'A', 'D', 'C5', '2', 1.2, 6003, 6103, NULL, NULL)",
+                "INSERT INTO STAM_TEXT VALUES (6003, 'SV-SE', 'Byta hyttfjadring'), (6103, 'SV-SE', 'Hytt')",
                 "INSERT INTO STAM_TEXT VALUES (6000, 'SV-SE', 'Byta motorolja'), (6001, 'SV-SE', 'Byta insprutare'), (6002, 'SV-SE', 'Justera koppling'),"
                 + " (6100, 'SV-SE', 'Motor'), (6101, 'SV-SE', 'Insprutning'), (6102, 'SV-SE', 'Koppling'),"
                 + " (6200, 'SV-SE', 'E12 Motorsmorjning'), (6201, 'SV-SE', 'E15 Bransle'), (6202, 'SV-SE', 'Ett kopplingsbyte')",
@@ -39,7 +41,7 @@ namespace MultiTests
                 "INSERT INTO SACS_ECO_EXCLUDE VALUES (13, 60, 30, 1, 1)",
                 "INSERT INTO Multi_Filter_Trie VALUES ('ST', 60, NULL, CAST('60100001' || char(9) || '1=A' || char(10) || '60100002' || char(9) || '284=C' || char(10) || '60110001' || char(9) AS BLOB)),"
                 + " ('ST', 61, NULL, CAST('61200001' || char(9) AS BLOB)), ('MP', 60, NULL, CAST('60100001' || char(9) || char(10) || '60100002' || char(9) || '284=C' AS BLOB)),"
-                + " ('PC', 60, NULL, CAST('60300001' || char(9) AS BLOB))");
+                + " ('PC', 60, NULL, CAST('60300001' || char(9) AS BLOB)), ('ST', 62, NULL, CAST('62100001' || char(9) AS BLOB))");
             TestInstall.Execute(TestInstall.Vehicles,
                 "INSERT INTO CHIN_VEHICLE (CHASSISNO, PRD_CLS, DEV_STAGE, PRU, HDL_ECONO, EQUIPMENT_STR) VALUES (5678901, 'T', '4', 'SSS', '13', '1=A&1323=D&284=B')",
                 "INSERT INTO CHIN_VEHICLE (CHASSISNO, PRD_CLS, DEV_STAGE, PRU, HDL_ECONO, EQUIPMENT_STR) VALUES (6789012, 'T', '4', 'SSS', NULL, '1=A&1323=D&284=C')");
@@ -125,6 +127,8 @@ namespace MultiTests
             Assert.Equal("1", TestInstall.Found(time, "MP_ID"));
             Assert.Equal("", mService.GetStandardTime(Session, "60", "11", "1", "true"));
             Assert.Contains("C3", mService.GetStandardTime(Session, "60", "11", "1", "false"));
+            // a time of two rows once
+            Assert.Equal("1", TestInstall.Found(mService.SearchByWorkObject(Session, "Hytt", ""), "TIMENO"));
 
             // 284=C, chassis in the limits of the second row of time 1 only
             TestInstall.UseChassi("6789012", "");

@@ -81,8 +81,12 @@ namespace MultiTests
             Assert.Contains("<SMTP_Active>true</SMTP_Active><SMTP_FromMail>multi@localhost</SMTP_FromMail>", properties);
             Assert.EndsWith("</PROPERTIES>", properties);
 
+            AServerConfig.instance().SqlServer_Pwd = "secret";
             string total = mService.TotalServerProperties(Session);
+            AServerConfig.instance().SqlServer_Pwd = null;
             Assert.Contains("<CONNECT_TO>JetEngine</CONNECT_TO><JETCONNECTIONSTRING>Provider=Microsoft.Jet.OLEDB.4.0;User Id=admin;Password=</JETCONNECTIONSTRING>", total);
+            // the database password stays on the server
+            Assert.Contains("<SQLSERVER_PWD></SQLSERVER_PWD>", total);
             Assert.Contains("<CATALOGDATASOURCEPATH>" + catalog + "</CATALOGDATASOURCEPATH>", total);
             Assert.Contains("<CLIENT_VERSION>6, 7, 0, 0</CLIENT_VERSION>", total);
         }
@@ -106,7 +110,8 @@ namespace MultiTests
             SmtpTestServer smtp = new SmtpTestServer();
             config.SMTP_Host = "localhost";
             config.SMTP_Port = smtp.Port;
-            string attachment = Path.Combine(TestInstall.Root, "order.txt");
+            // a print of the report folder
+            string attachment = Path.Combine(config.ReportPath, "order.txt");
             File.WriteAllText(attachment, "order 42");
 
             mService.SendMail(Session, "dealer@localhost", "manager@localhost", "Order", "Please see the order.", attachment);
@@ -116,6 +121,12 @@ namespace MultiTests
             Assert.Contains("Subject: Order", mail);
             Assert.Contains("Please see the order.", mail);
             Assert.Contains("order.txt", mail);
+
+            // a file outside the report folder is not mailed
+            File.WriteAllText(Path.Combine(TestInstall.Root, "notes.txt"), "notes");
+            smtp = new SmtpTestServer();
+            config.SMTP_Port = smtp.Port;
+            Assert.Throws<ACdException>(() => mService.SendMail(Session, "dealer@localhost", "manager@localhost", "Notes", "text", Path.Combine(TestInstall.Root, "notes.txt")));
 
             config.SMTP_Port = 0;
             ACdException e = Assert.Throws<ACdException>(() => mService.SendMail(Session, "dealer@localhost", "manager@localhost", "Order", "text", null));

@@ -88,6 +88,7 @@ namespace MultiServer
       }
       catch (System.Exception e)
       {
+        sourceReader.Close();
         throw new ASoapException(this, 500, "Not loaded: " + filename, e);
       }
 
@@ -227,6 +228,7 @@ namespace MultiServer
             }
             catch (System.Exception e)
             {
+                sourceReader.Close();
                 throw new ASoapException(this, 500, "Not loaded: " + ilpath + filename, e);
             }
 
@@ -487,7 +489,7 @@ namespace MultiServer
         string htmlString;
 		bool isFirstTitle = true;
 
-        string ilpath = mLocalDataPath + mLanguage + "\\doc\\" ;
+        string ilpath = Path.Combine(mLocalDataPath, "Doc", mLanguage) + Path.DirectorySeparatorChar;
         string webpath = mDataPath + mLanguage + "/pdf/";
 
         // Create XML document, but do no load
@@ -519,6 +521,7 @@ namespace MultiServer
                 }
                 catch (System.Exception e)
                 {
+                    sourceReader.Close();
                     throw new ASoapException(this, 500, "Not loaded: " + ilpath + filename, e);
                 }
 
@@ -921,6 +924,7 @@ namespace MultiServer
         }
         catch (System.Exception e)
         {
+          sourceReader.Close();
           throw new ASoapException(this, 500, "Not loaded: " + filename, e);
         }
 
@@ -973,6 +977,7 @@ namespace MultiServer
                 }
                 catch (System.Exception e)
                 {
+                    sourceReader.Close();
                     throw new ASoapException(this, 500, "Not loaded: " + dpath + filename, e);
                 }
 

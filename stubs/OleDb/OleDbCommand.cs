@@ -79,12 +79,18 @@ namespace System.Data.OleDb
 			return (OleDbDataReader)ExecuteDbDataReader(CommandBehavior.Default);
 		}
 
+		public new OleDbDataReader ExecuteReader(CommandBehavior behavior)
+		{
+			return (OleDbDataReader)ExecuteDbDataReader(behavior);
+		}
+
 		protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
 		{
 			SqliteCommand command = ToSqlite();
 			try
 			{
-				return new OleDbDataReader(command.ExecuteReader(behavior & ~CommandBehavior.CloseConnection));
+				return new OleDbDataReader(command.ExecuteReader(behavior & ~CommandBehavior.CloseConnection),
+					(behavior & CommandBehavior.CloseConnection) != 0 ? mConnection : null);
 			}
 			catch (SqliteException e)
 			{
@@ -174,10 +180,13 @@ namespace System.Data.OleDb
 	public sealed class OleDbDataReader : DbDataReader
 	{
 		private DbDataReader mReader;
+		// closed with the reader (CommandBehavior.CloseConnection)
+		private OleDbConnection mConnection;
 
-		internal OleDbDataReader(DbDataReader reader)
+		internal OleDbDataReader(DbDataReader reader, OleDbConnection connection)
 		{
 			mReader = reader;
+			mConnection = connection;
 		}
 
 		public override int Depth { get { return mReader.Depth; } }
@@ -212,7 +221,12 @@ namespace System.Data.OleDb
 		public override bool IsDBNull(int ordinal) { return mReader.IsDBNull(ordinal); }
 		public override bool NextResult() { return mReader.NextResult(); }
 		public override bool Read() { return mReader.Read(); }
-		public override void Close() { mReader.Close(); }
+		public override void Close()
+		{
+			mReader.Close();
+			if (mConnection != null)
+				mConnection.Close();
+		}
 	}
 
 	public sealed class OleDbDataAdapter : DbDataAdapter

@@ -578,12 +578,13 @@ namespace MultiServer
 
 					if (supersessioncode == "*" && supseededby.Length > 0)
 					{
-						if (parentPartNo == supseededby)
+						// parentPartNo: the part numbers of the levels above, separated by ';'
+						if ((";" + parentPartNo + ";" + partNo + ";").IndexOf(";" + supseededby + ";") >= 0)
 						{
-							string strDependency = "Unvalid reference for partno: " + parentPartNo;
+							string strDependency = "Unvalid reference for partno: " + supseededby;
 							throw new ASoapException(this, 1002, strDependency);
 						}
-						GetReplacementsTreeLevel(supseededby, partNo, child, doc); // recursive nesting
+						GetReplacementsTreeLevel(supseededby, parentPartNo + ";" + partNo, child, doc); // recursive nesting
 					}
 				}
 			}

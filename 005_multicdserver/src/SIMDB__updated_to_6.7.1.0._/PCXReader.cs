@@ -274,7 +274,7 @@ namespace MultiServer
 					node = partNode.SelectSingleNode("Description");
 					if(node != null)
 						desc.mPartDesc = node.InnerText;
-					if(!mPartDescList.ContainsKey(desc.mPartNo))
+					if(desc.mPartNo != null && !mPartDescList.ContainsKey(desc.mPartNo))
 						mPartDescList.Add(desc.mPartNo,desc);
 					
 				}
@@ -412,12 +412,12 @@ namespace MultiServer
 			{
 				string colHeadingString = colHeading;
 				if(colHeadingString != null && colHeadingString.Length > 0 && footnotes.Count > 0)
-					colHeadingString += ", ";
+					colHeadingString += ",";
 				IEnumerator e = footnotes.GetEnumerator(0,footnotes.Count);
 				while(e.MoveNext())
 				{
 					string footnote = (string) e.Current;
-					if(colHeadingString != "")
+					if(!string.IsNullOrEmpty(colHeadingString))
 						colHeadingString += " ";
 					colHeadingString += footnote;
 				}

@@ -52,8 +52,12 @@ namespace MultiServer {
       
       SetCommandText("PDDChassi.GetChassiQuery", DConnectionMgr.LogicalDatabase.Vehicle);
       AddCommandText("WHERE (CHASSISNO = ?)");
+      int chassiNumber;
+      if (!int.TryParse(chassiNo, out chassiNumber)) {
+        throw new ASoapException(service, 1002, "Chassi not found: " + chassiNo);
+      }
       parameters.Clear();
-      parameters.Add("@ChassiNo", OleDbType.Integer, 80).Value = int.Parse(chassiNo);
+      parameters.Add("@ChassiNo", OleDbType.Integer, 80).Value = chassiNumber;
     
       onFillDataSet = new DataRowChangeEventHandler(this.FillChassiEngineCallback);
       chassiXml = GetQueryAsXml("Chassi");
@@ -371,10 +375,10 @@ namespace MultiServer {
         mCurrentCodeTable.Clear();
         foreach (string code in codes) {
           if (!code.StartsWith("MPC")) {
-            mCurrentCodeTable.Add("FPC-" + code, null);
+            mCurrentCodeTable["FPC-" + code] = null;
           }
           else {
-            mCurrentCodeTable.Add(code, null);
+            mCurrentCodeTable[code] = null;
           }
         }
 

@@ -308,7 +308,9 @@ namespace MultiServer
             try
             {
                 RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\Ixrano\MultiCdView", false);
-                string installPath = (string)rk.GetValue("InstallPath");
+                string installPath = (rk != null) ? (string)rk.GetValue("InstallPath") : null;
+                if (rk != null)
+                    rk.Close();
 
                 // Service component creation
                 DService service = new DService(this, DAccessor.ServiceHandbookName());

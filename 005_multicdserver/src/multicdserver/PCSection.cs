@@ -76,7 +76,7 @@ namespace MultiServer
 
 		public override bool Equals(object obj)
 		{
-			return this.CompareTo(obj) == 0;
+			return obj is PCASection && this.CompareTo(obj) == 0;
 		}
 		#endregion fields
 	}

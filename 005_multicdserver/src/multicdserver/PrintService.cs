@@ -104,7 +104,7 @@ namespace MultiServer
             {
 
                 // The temp file name is used to be able to return the buffer data.
-                string fileName = Path.GetTempFileName() + ".pdf";
+                string fileName = GetTempFileName("PC");
                 fileName = partSectionPdf(maingroupNo, subGroupNo, secId, Path.GetFileName(fileName));
 
                 // Store the pdf file in a byte array. ie return PDF document as byte array
@@ -112,6 +112,7 @@ namespace MultiServer
                 BinaryReader bReader = new BinaryReader(fStream);
                 int length = (int)fStream.Length;                
                 byte[] buffer = bReader.ReadBytes(length);
+                bReader.Close();
 
                 return buffer;
             }
@@ -131,6 +132,8 @@ namespace MultiServer
         [WebMethod]
         public string GetChassiPdf(string sessionId, string chassiNo, string localNotes)
         {
+            AUtility.checkSession(this, sessionId);
+
             string fileName = GetTempFileName("PD");
             return chassiPdf(chassiNo, fileName, localNotes);
         }
@@ -188,6 +191,8 @@ namespace MultiServer
         [WebMethod]
         public string GetEnginePdf(string sessionId, string engineNo, string localNotes)
         {
+            AUtility.checkSession(this, sessionId);
+
             string fileName = GetTempFileName("PD");
             return enginePdf(engineNo, fileName, localNotes);
         }
@@ -909,7 +914,7 @@ namespace MultiServer
             // Create unique filename
             DateTime d = System.DateTime.Now;
             string time = d.ToLongTimeString();
-            time = time.Replace(":", "-");
+            time = time.Replace(":", "-") + "-" + d.ToString("fffffff");
 
             string uniqueFileName = subSystem + "_PRINT_" + time + ".pdf";
 

@@ -131,6 +131,7 @@ namespace MultiServer
 			SortedList validSectionList = new SortedList();
 			ASession session = ASession.instance();
 			string subSystem = DAccessor.PartSectionName();
+			bool isIndivid = mFilterManager.mIsIndivid;
 
 			foreach(string maingroupNo in maingroupList)
 			{
@@ -158,6 +159,7 @@ namespace MultiServer
 					}
 				}
 			}
+			mFilterManager.mIsIndivid = isIndivid;
 			return validSectionList;
 		}
 		/**

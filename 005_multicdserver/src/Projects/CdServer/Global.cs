@@ -128,7 +128,7 @@ namespace MultiServer
           throw new ACdException(this, 0, "AUtility.InitTraceListeners() failed", e);
         }
 
-        AConfigFile.mSoapFlag.Enabled = false;
+        AConfigFile.mSoapFlag.Enabled = AServerConfig.instance().MultiSoapFlag;
       }
       catch(Exception e)
       {
@@ -224,8 +224,12 @@ namespace MultiServer
         }
 
         //*** Note that the version values are not handled in the xml file ***//
-        appSettings.Add("multiVersion", reg != null ? (string)reg.GetValue("multiVersion", "3") : "3");
-        appSettings.Add("multiEdition", reg != null ? (string)reg.GetValue("multiEdition", "YYMM") : "YYMM");
+        appSettings["multiVersion"] = reg != null ? (string)reg.GetValue("multiVersion", "3") : "3";
+        appSettings["multiEdition"] = reg != null ? (string)reg.GetValue("multiEdition", "YYMM") : "YYMM";
+        if(reg != null)
+        {
+          reg.Close();
+        }
 
         //*** Get the values from the xml file ***//
         string file = System.IO.Path.GetFullPath(mConfigFile);

@@ -39,7 +39,7 @@ namespace MultiServer
 			{
 				foreach(string sect in sections)
 					if(sect.Length > 0)
-						sectionsList.Add(sect,true);
+						sectionsList[sect] = true;
 			}
 		}
 		public static void ParseValidSections(string inSections,ref ArrayList sectionsList)

@@ -458,6 +458,7 @@ namespace MultiServer {
 			bool isChassi = chassi != "E";
 
 			if (service.filterActive == true) {
+				SortedList check = new SortedList();
 				DataTable dataTable = dataset.Tables[0];
 				DataRowCollection rows = dataTable.Rows;
 				foreach (DataRow row in rows) {
@@ -476,7 +477,15 @@ namespace MultiServer {
 					if (serialFilter == null) serialFilter = new PDASerNoMatcher();
 					if (PerformSerialNumberFilter(row, isChassi, serialFilter) == false) {
 						row.Delete();
+						continue;
 					}
+
+					if (check.ContainsKey(validKey) == true) {
+						row.Delete();
+						continue;
+					}
+
+					check.Add(validKey, null); 
 				}
 				dataTable.AcceptChanges();
 

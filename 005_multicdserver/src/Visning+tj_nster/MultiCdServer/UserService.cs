@@ -58,12 +58,12 @@ namespace MultiServer
                 DConnectionMgr lConnectionMgr = DConnectionMgr.instance();
 
                 // Check Version of database
-                DDbVersion lDbVersion = new DDbVersion(lConnectionMgr.GetConnection(DConnectionMgr.LogicalDatabase.Catalog)[0]);
                 lDatabaseName = "Catalog";
+                DDbVersion lDbVersion = new DDbVersion(lConnectionMgr.GetConnection(DConnectionMgr.LogicalDatabase.Catalog)[0]);
                 lDbVersion.VerifyDbVersion(lAcceptableDbVersion);
 
-                lDbVersion = new DDbVersion(lConnectionMgr.GetConnection(DConnectionMgr.LogicalDatabase.Chassi)[0]);
                 lDatabaseName = "Chassi";
+                lDbVersion = new DDbVersion(lConnectionMgr.GetConnection(DConnectionMgr.LogicalDatabase.Chassi)[0]);
                 lDbVersion.VerifyDbVersion(lAcceptableDbVersion);
             }
             catch (Exception exp)
@@ -428,7 +428,8 @@ namespace MultiServer
             string xmlSqlServerUid = AServerConfig.instance().SqlServer_Uid;
             string sqlServerUid = "<SQLSERVER_UID>" + xmlSqlServerUid + "</SQLSERVER_UID>";
 
-            string xmlSqlServerPwd = AServerConfig.instance().SqlServer_Pwd;
+            // the password stays on the server
+            string xmlSqlServerPwd = string.Empty;
             string sqlServerPwd = "<SQLSERVER_PWD>" + xmlSqlServerPwd + "</SQLSERVER_PWD>";
 
             string xmlSqlServerMinPool = AServerConfig.instance().SqlServer_MinPool;
@@ -530,14 +531,17 @@ namespace MultiServer
             {
                 AUtility.checkSession(this, sessionId);
 
-                MailMessage mailMessage = new MailMessage(fromMail, toMail, subject, message);
-                if (!string.IsNullOrEmpty(attachmentFileName))
+                using (MailMessage mailMessage = new MailMessage(fromMail, toMail, subject, message))
                 {
-                    Attachment mailAttachment = new Attachment(attachmentFileName);
-                    mailMessage.Attachments.Add(mailAttachment);
+                    if (!string.IsNullOrEmpty(attachmentFileName))
+                    {
+                        // only a print of the report folder is mailed
+                        Attachment mailAttachment = new Attachment(System.IO.Path.Combine(AServerConfig.instance().ReportPath, System.IO.Path.GetFileName(attachmentFileName)));
+                        mailMessage.Attachments.Add(mailAttachment);
+                    }
+                    using (SmtpClient sender = GetSmtpClient())
+                        sender.Send(mailMessage);
                 }
-                SmtpClient sender = GetSmtpClient();
-                sender.Send(mailMessage);
             }
             catch (Exception exception)
             {

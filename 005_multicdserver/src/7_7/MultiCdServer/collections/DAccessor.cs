@@ -234,15 +234,24 @@ namespace MultiServer
 				OleDbCommand cm;
 				myConnection.Open();
 				mDataAdapter.SelectCommand.Connection = myConnection;
-				cm = new OleDbCommand(mDataAdapter.SelectCommand.CommandText,myConnection);
-				dr = cm.ExecuteReader();
+				cm = mDataAdapter.SelectCommand;
+				try
+				{
+					// closing the reader closes its connection
+					dr = cm.ExecuteReader(CommandBehavior.CloseConnection);
+				}
+				catch
+				{
+					myConnection.Close();
+					throw;
+				}
 				if(dr.HasRows)
 				{
 					return dr;
 				}
 				else if(dr == null || dr.HasRows == false)
 				{
-					return null;
+					dr.Close();
 				}
 			}
 			return null;

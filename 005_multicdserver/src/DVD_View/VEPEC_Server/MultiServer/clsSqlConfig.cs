@@ -92,6 +92,7 @@ namespace MultiServer
 				else
 				{
 					string regPath = (string)key.GetValue("sql.config");
+					key.Close();
 					mCfgFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(regPath), "sql.config");
 					if (!System.IO.File.Exists(mCfgFile))
 					{
@@ -106,15 +107,17 @@ namespace MultiServer
 				Doc.Load(XmlReader);
 
 				XmlNodeList nodes = Doc.SelectNodes("//appSettings/add");
-				mAppSettings = new SortedList(nodes.Count);
+				// filled before it is shared, as other requests read it
+				SortedList settings = new SortedList(nodes.Count);
 				foreach (XmlNode node in nodes)
 				{
 					XmlAttributeCollection attributes = node.Attributes;
 					string settingKey = attributes.GetNamedItem("key").Value;
 					string settingValue = attributes.GetNamedItem("value").Value;
-					if (!appSettings.ContainsKey(settingKey))
-						mAppSettings.Add(settingKey, settingValue);
+					if (!settings.ContainsKey(settingKey))
+						settings.Add(settingKey, settingValue);
 				}
+				mAppSettings = settings;
             }
             catch (Exception ex)
 			{

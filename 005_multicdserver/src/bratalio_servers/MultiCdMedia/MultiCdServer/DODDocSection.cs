@@ -210,6 +210,8 @@ namespace MultiServer
             SortedList filenameSortedList = new SortedList();
     
             DataSet contentDs = GetQueryAsDataset("WINGS_Element_Content_List", "WINGS_Element_Content_Row");
+            if (contentDs == null)
+                return filenameSortedList;
             DataTable contetTable = contentDs.Tables[0];
             DataRowCollection rows = contetTable.Rows;
             int rowCount = rows.Count;
@@ -291,8 +293,8 @@ namespace MultiServer
 
                     foreach (string objectId in elementsInHeadings.Keys)
                     {
-                        if (sPathArr.Contains(objectId))
-                            sPathArr.Remove(objectId);
+                        if (sPathArr.Contains(objectId + ".xml"))
+                            sPathArr.Remove(objectId + ".xml");
                     }
                 }
                 if (sPathArr.Count == 0 && elementsInHeadings.Count == 0)
@@ -623,7 +625,7 @@ namespace MultiServer
                 else
                 {
                     // filter for main groups  
-                    if (splitMgrps.Length == 1 && (splitMgrps[0] != "All"))
+                    if (splitMgrps[0] != "All")
                     {
                         string mgrp = String.Format("{0:D2}", Convert.ToInt32 (row["MGRP"].ToString()));
                         if (splitMgrps.Length > 0 && splitMgrps[0] != ""
@@ -636,7 +638,7 @@ namespace MultiServer
 
                     string secId = row["SECID"].ToString();
 
-                    if (!validObjects.ContainsKey(secId))
+                    if (validObjects.Count > 0 && !validObjects.ContainsKey(secId))
                     {
                         row.Delete();
                     }

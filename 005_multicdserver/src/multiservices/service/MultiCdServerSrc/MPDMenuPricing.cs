@@ -157,7 +157,7 @@ namespace MultiServer
 			if ( DConnectionMgr.instance().connectionType == DConnectionMgr.ConnectionType.Access)
 				AddCommandText(" ORDER BY LEFT(SRD.TEXTVALUE, 25), SR.PART_NR");
 			else if ( DConnectionMgr.instance().connectionType == DConnectionMgr.ConnectionType.SqlServer)
-				AddCommandText(" ORDER BY SUBSTRING(SRD.TEXTVALUE, 0, 25), SR.PART_NR");
+				AddCommandText(" ORDER BY SUBSTRING(SRD.TEXTVALUE, 1, 25), SR.PART_NR");
 
 			DataSet dataSet = GetQueryAsDataset("ROWS", "SR");
 			if (dataSet == null)

@@ -80,7 +80,7 @@ namespace MultiServer
                     }
                 }
             }
-            rescanDataString.Trim();
+            rescanDataString = rescanDataString.Trim();
             return rescanDataString;
         }
         public string GetResult(string searchString, string vFolder, int inMatchesToDisplay, int inRate, System.Collections.SortedList hitRateList, bool toUpper)
@@ -168,7 +168,7 @@ namespace MultiServer
             {
                 rescanDataString += " " + routerDataStrings[ix].ToString().Trim();
             }
-            rescanDataString.Trim();
+            rescanDataString = rescanDataString.Trim();
             return rescanDataString;
         }
 
@@ -224,7 +224,7 @@ namespace MultiServer
                     }
                 }
             }
-            rescanDataString.Trim();
+            rescanDataString = rescanDataString.Trim();
             return rescanDataString;
         }
     }
