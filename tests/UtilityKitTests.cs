@@ -130,6 +130,12 @@ namespace MultiTests
             MultiConfig again = new MultiConfig(new ConfigData());
             again.readIniFile(ini);
             Assert.Equal(ConfigData.DealerConnect.DealerService, again.configData.dealerConnect);
+
+            // the local database in the ini file's own folder stays there
+            again.configData.localDbLocation = TestInstall.Root;
+            again.EditInitFile();
+            again.readIniFile(ini);
+            Assert.Equal(TestInstall.Root + Sep, again.configData.localDbLocation);
         }
 
         [Fact]

@@ -82,8 +82,9 @@ namespace MultiBase.Installation
 
         private void SaveTo(string cfgFile)
 		{
+			StreamWriter ws = null;
 			try {
-				StreamWriter ws = File.CreateText( cfgFile );
+				ws = File.CreateText( cfgFile );
 
 				ws.WriteLine( "SOURCEDIR=" + this.SourceDir );
 				ws.WriteLine( "TARGETDIR=" + this.TargetDir );
@@ -115,6 +116,8 @@ namespace MultiBase.Installation
 				ws.Flush();
 				ws.Close();
 			} catch( Exception e ) {
+				if ( ws != null )
+					ws.Close();
 				throw new Exception( "Failed to save configuration to: " + cfgFile, e );
 			}
 		}

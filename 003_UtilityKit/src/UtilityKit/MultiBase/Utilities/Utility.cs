@@ -141,6 +141,7 @@ namespace MultiBase.Common
 			RegistryKey rk = Utility.GetMultiRegistryKey();
 			// get application data source directory.
 			string sourceDir = rk.GetValue("install.SourceDir") as string;
+			rk.Close();
 			if (string.IsNullOrEmpty(sourceDir) || !Directory.Exists(sourceDir))
 				throw new Exception(sourceDir + " is not an directory. Repair Multi installer since install.SourceDir is invalid.");
 

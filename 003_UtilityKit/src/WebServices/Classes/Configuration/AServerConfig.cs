@@ -630,7 +630,7 @@ namespace MultiBase.Configuration
         mInstance.ReportPath = (string)keys["ReportPath"];
         mInstance.Logotype = (string)keys["Logotype"];
         mInstance.HelpFilePath = (string)keys["HelpFilePath"];
-        mInstance.HelpAbbreviationsFile = (string)keys["HelpAbbreviationsFile"];
+        mInstance.HelpAbbreviationsFile = (string)keys["HelpAbbreviationsFile"] ?? mInstance.HelpAbbreviationsFile;
         mInstance.ReleaseNotesPath = (string)keys["ReleaseNotesPath"];
         mInstance.UserManualPath = (string)keys["UserManualPath"];
                 
@@ -648,7 +648,7 @@ namespace MultiBase.Configuration
             mInstance.SqlServer_MinPool = (string)keys["SqlServer_MinPool"];
             mInstance.SqlServer_MaxPool = (string)keys["SqlServer_MaxPool"];
 
-            mInstance.JetConnectionString = (string)keys["JetConnectionString"];
+            mInstance.JetConnectionString = (string)keys["JetConnectionString"] ?? mInstance.JetConnectionString;
 
             if (mInstance.MAPIEnabled == true)
             {

@@ -155,7 +155,15 @@ namespace MultiBase.Configuration
 			reader.XmlResolver = null;
 			Hashtable appSettings = new Hashtable();
 			XmlDocument doc = new XmlDocument();
-			doc.Load(reader);
+			try
+			{
+				doc.Load(reader);
+			}
+			catch
+			{
+				reader.Close();
+				throw;
+			}
 			XmlNodeList nodeList = doc.SelectNodes("//appSettings/add");
 			foreach (XmlNode node in nodeList)
 			{
@@ -227,6 +235,7 @@ namespace MultiBase.Configuration
 		{
 			string path = "";
 			string connection = "";
+			OleDbConnection oleDbConnection = null;
 			try
 			{
 
@@ -273,7 +282,7 @@ namespace MultiBase.Configuration
 						connection += string.Format(
 							"Max Pool Size={0};", maxPool);
 				}
-				OleDbConnection oleDbConnection = new OleDbConnection(connection);
+				oleDbConnection = new OleDbConnection(connection);
 
 				OleDbCommand oleDbCommand = oleDbConnection.CreateCommand();
 				oleDbCommand.CommandText = "SELECT LANGUAGE_CODE, LANGUAGE_NAME FROM SACS_LANGUAGES";
@@ -307,6 +316,11 @@ namespace MultiBase.Configuration
 			{
 				throw new Exception("Not read Langage from " + path + " "
 					+ e.Message);
+			}
+			finally
+			{
+				if (oleDbConnection != null)
+					oleDbConnection.Close();
 			}
 		}
 
@@ -403,7 +417,8 @@ namespace MultiBase.Configuration
 			ini.SetValue("APPLICATION", "MAILTO",  mConfigData.emailAdress);			
 			ini.SetValue("DB", "LANGUAGE", configData.language);
 			ini.SetValue("MULTI", "USER_MARKET", configData.market);
-			if (iniPath == configData.localDbLocation.Trim('\\'))
+			// an empty directory is read as the LocalDb folder beside the ini file
+			if (Path.Combine(iniPath, "LocalDb") == configData.localDbLocation.TrimEnd('\\', Path.DirectorySeparatorChar))
 				ini.SetValue("LOCALDB", "DIRECTORY", "");
 			else 
 				ini.SetValue("LOCALDB", "DIRECTORY", fixPath(configData.localDbLocation));
@@ -424,7 +439,7 @@ namespace MultiBase.Configuration
 					configData.LocalDB_dbPassword);
 			}
 
-			if (iniPath == configData.selectionListLocation.Trim('\\'))
+			if (Path.Combine(iniPath, "SelectionList") == configData.selectionListLocation.TrimEnd('\\', Path.DirectorySeparatorChar))
 				ini.SetValue("SELECTIONLIST", "PATH", "");
 			else 
 				ini.SetValue("SELECTIONLIST", "PATH",
@@ -519,7 +534,7 @@ namespace MultiBase.Configuration
 				{
 					RegistryPermission p = new RegistryPermission(
 						RegistryPermissionAccess.Write,
-						@"HKEY_LOCAL_MACHINESoftware\\Ixrano\\MultiCdView");
+						@"HKEY_LOCAL_MACHINE\Software\Ixrano\MultiCdView");
 					p.Demand();
 
 					RegistryKey regKey = Utility.GetMultiRegistryKey();
@@ -579,6 +594,7 @@ namespace MultiBase.Configuration
 		public bool validVersion(string path)
 		{
 			string prop = "";
+			OleDbConnection oleDbConnection = null;
 
 			try
 			{
@@ -586,7 +602,7 @@ namespace MultiBase.Configuration
 							+ "User Id=admin;"
 							+ "Password=;"
 							+ "Data Source=" + path;
-				OleDbConnection oleDbConnection = new OleDbConnection(connection);
+				oleDbConnection = new OleDbConnection(connection);
 				OleDbCommand oleDbCommand = oleDbConnection.CreateCommand();
 				oleDbCommand.CommandText = "SELECT * FROM System";
 
@@ -610,9 +626,14 @@ namespace MultiBase.Configuration
 			{
 				return false;
 			}
+			finally
+			{
+				if (oleDbConnection != null)
+					oleDbConnection.Close();
+			}
 
 			int[] res = new int[4];
-			string expr = "[0-9]";
+			string expr = "[0-9]+";
 			Regex reg = new Regex(expr, RegexOptions.IgnoreCase);
 
 			int i = 0;
