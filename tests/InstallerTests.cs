@@ -127,6 +127,33 @@ namespace MultiTests
         }
 
         [Fact]
+        public void CommitOfAPerUserInstallUsesTheUsersIniFile()
+        {
+            string user = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MultiCdView");
+            bool hadUser = Directory.Exists(user);
+            Directory.CreateDirectory(Path.Combine(user, "LocalDb"));
+            File.WriteAllText(Path.Combine(user, "MultiCd.ini"), "[DB]\nLANGUAGE=sv-se\n");
+            TestInstall.CreateDatabase(Path.Combine(user, "LocalDb", "Multi6Db.mdb"), "Multi6Db.sql");
+            File.Delete(Path.Combine(AppData, "MultiCd.ini"));
+            try
+            {
+                Hashtable state = new Hashtable();
+                MultiCdInstaller.Installer installer = Installer(Source + "Multi.cfg");
+                Answering(() => installer.Install(state));
+                // as the setup of one user hands it on
+                state["AllUsers"] = "0";
+                Answering(() => installer.Commit(state));
+                Assert.Equal(new[] { "Not registered server" }, mDialogs.ToArray());
+                Assert.Contains(Data + "/LocalDb/", File.ReadAllText(Path.Combine(user, "MultiCd.ini")));
+            }
+            finally
+            {
+                if (!hadUser)
+                    Directory.Delete(user, true);
+            }
+        }
+
+        [Fact]
         public void UninstallRemovesTheConfigurationAndTheDataWhenTheUserSaysYes()
         {
             Hashtable state = InstallAndCommit();

@@ -376,8 +376,7 @@ namespace MultiCdInstaller
 
         string IniFileLocation()
         {
-            string iniFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                "MultiCdView") + Path.DirectorySeparatorChar;
+            string iniFilePath = appDataPath;
             string iniFile = iniFilePath + "MultiCd.ini";
             if (File.Exists(iniFile))
             {
