@@ -232,6 +232,17 @@ namespace MultiTests
 
             Assert.Equal(0, Run());
             Assert.Equal("9100003", Query("Chassi/ChassiEU.mdb", "SELECT CHASSISNO FROM CHIN_VEHICLE WHERE CHASSISNO = 9100003"));
+
+            // the user closes the window while the update runs
+            date = NewArchiveDate();
+            mFtp.PutZip(Archive(date, "CH_EU.zip"), Archive(date, "CH_EU.xml"), "<NewDataSet>" + Vehicle("9100005", "SSS", "") + "</NewDataSet>", date);
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 1 })
+            {
+                timer.Tick += delegate { foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToArray()) form.Close(); };
+                timer.Start();
+                Assert.Equal(0, Run());
+            }
+            Assert.Equal("9100005", Query("Chassi/ChassiEU.mdb", "SELECT CHASSISNO FROM CHIN_VEHICLE WHERE CHASSISNO = 9100005"));
         }
 
         [Fact]
@@ -276,6 +287,7 @@ namespace MultiTests
 
             configuration = new MultiDataUpdate.Configuration();
             configuration.Load();
+            Assert.True(configuration.passiveFtp);
             Assert.Equal(MultiBase.Common.Schedule.TaskFrequency.Weekly, configuration.schedule.frequency);
             Assert.Equal(new[] { 0, 0, 1, 0, 0, 0, 0 }, configuration.schedule.daySet.Cast<int>().ToArray());
             Assert.Equal("Update", configuration.schedule.parameters);

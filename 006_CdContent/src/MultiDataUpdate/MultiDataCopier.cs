@@ -355,6 +355,9 @@ namespace MultiDataUpdate
 						string archiveFile = ReadFileFromFTP(archive);
 						// Get connection to use
             mConnection = null;
+            if (mConnectionList != null)
+              foreach (OleDbConnection con in mConnectionList)
+                con.Close();
             mConnectionList = GetConnection(fileDescr.region);
             if (mConnectionList.Length == 1)
             {
@@ -401,6 +404,7 @@ namespace MultiDataUpdate
 					}
 				}
 			}
+			commonCon.Close();
 		}
 
     // True when PROD xml files contains chassinr of the specified 
@@ -526,10 +530,11 @@ namespace MultiDataUpdate
 		private DateTime GetLastUpdateJetEngine(string itemName)
 		{
 			string conString = string.Empty;
+			OleDbConnection con = null;
 			try
 			{
 				bool catalogDb = true;
-				OleDbConnection con = GetConnection(catalogDb);
+				con = GetConnection(catalogDb);
 				conString = con.DataSource;
 				OleDbCommand cmd = new OleDbCommand(mProdDateQuery, con);
 
@@ -566,14 +571,20 @@ namespace MultiDataUpdate
 						conString), 
 					exc);
 			}
+			finally
+			{
+				if (con != null)
+					con.Close();
+			}
 		}
 		// Find out the last update time from a MS SqlServer connection
 		private DateTime GetLastUpdateSqlServer(string itemName)
 		{
 			string conString = string.Empty;
+			OleDbConnection[] allCons = null;
 			try
 			{
-				OleDbConnection[] allCons = GetConnection(string.Empty);
+				allCons = GetConnection(string.Empty);
 				OleDbConnection con = allCons[0];
 				conString = con.DataSource;
 				OleDbCommand cmd = new OleDbCommand(mProdDateQuery, con);
@@ -610,6 +621,12 @@ namespace MultiDataUpdate
 						conString), 
 					exc);
 			}
+			finally
+			{
+				if (allCons != null)
+					foreach (OleDbConnection con in allCons)
+						con.Close();
+			}
 		}
 		// Set new last update date
 		private void SetLastUpdate(bool chassiData, DateTime newDate)
@@ -640,10 +657,11 @@ namespace MultiDataUpdate
 		private void SetLastUpdateJetEngine(bool chassiData, DateTime newDate, string itemName)
 		{
 			string conText = string.Empty;
+			OleDbConnection con = null;
 			try
 			{
 				bool catalogDb = !chassiData;
-				OleDbConnection con = GetConnection(catalogDb);
+				con = GetConnection(catalogDb);
 				conText = con.DataSource;
 				OleDbCommand cmd = new OleDbCommand(mProdDateUpdateQuery, con);
         cmd.Parameters.Clear();
@@ -671,13 +689,19 @@ namespace MultiDataUpdate
 						conText), 
 					exc);
 			}
+			finally
+			{
+				if (con != null)
+					con.Close();
+			}
 		}
 		private void SetLastUpdateSqlServer(DateTime newDate, string itemName)
 		{
 			string conText = string.Empty;
+			OleDbConnection con = null;
 			try
 			{
-				OleDbConnection con = GetConnection(true);
+				con = GetConnection(true);
         OleDbCommand cmd = new OleDbCommand(mProdDateUpdateQuery, con);
         cmd.Parameters.Clear();
         cmd.Parameters.Add("@TEXT", OleDbType.VarChar).Value = newDate.ToString("yyyyMMddHHmmss");
@@ -703,6 +727,11 @@ namespace MultiDataUpdate
 					String.Format("Faild to update/insert prodDate on connect: {0}", 
 						conText), 
 					exc);
+			}
+			finally
+			{
+				if (con != null)
+					con.Close();
 			}
 		}
 		// Close down the ftp connection
@@ -835,11 +864,13 @@ namespace MultiDataUpdate
 			if (rKey == null)
 				throw new Exception("No registry key found" + regKey + ". Repair application.");
 			s.StartDir = (string) rKey.GetValue("StartDir");
+			rKey.Close();
       // Then CD view keys for database access
       regKey = @"SOFTWARE\Ixrano\MultiCdView\";
 			rKey = Registry.LocalMachine.OpenSubKey(regKey);
 			if (rKey == null)
 				throw new Exception("No registry key found" + regKey + ". Repair application.");
+			rKey.Close();
 
       AServerConfig.Load();
 
@@ -871,7 +902,15 @@ namespace MultiDataUpdate
     {
       OleDbConnection conn = GetConnection(catalogDb);
       OleDbCommand cmd = new OleDbCommand(mDbVersionQuery, conn);
-      object res = cmd.ExecuteScalar();
+      object res;
+      try
+      {
+        res = cmd.ExecuteScalar();
+      }
+      finally
+      {
+        conn.Close();
+      }
       if (res == null)
         throw new Exception("No version is read from the data base");
 

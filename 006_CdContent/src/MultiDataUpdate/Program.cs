@@ -29,13 +29,16 @@ namespace MultiDataUpdate
 				entry = Update(copier, trace);
 			}
 			else {
-				progress.Shown += delegate {
-					new Thread(delegate() {
-						entry = Update(copier, trace);
-						progress.BeginInvoke(new MethodInvoker(progress.Close));
-					}).Start();
-				};
+				Thread worker = new Thread(delegate() {
+					entry = Update(copier, trace);
+					progress.Finish();
+				});
+				progress.Shown += delegate { worker.Start(); };
 				Application.Run(progress);
+				// a window closed by the user ends before its update
+				if (worker.ThreadState == ThreadState.Unstarted)
+					worker.Start();
+				worker.Join();
 			}
 			return entry.mStatus == LogFile.LogEntry.Status.Failure ? 1 : 0;
 		}

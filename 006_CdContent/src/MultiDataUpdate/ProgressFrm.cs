@@ -30,12 +30,22 @@ namespace MultiDataUpdate
 
 		public int progressValue { get { return mProgressBar.Value; } }
 
+		/// <summary>
+		/// Closes the window when the update has ended.
+		/// </summary>
+		public void Finish() { Do(delegate { Close(); }); }
+
 		private void Do(MethodInvoker action)
 		{
-			if (InvokeRequired)
-				Invoke(action);
-			else
-				action();
+			try {
+				if (InvokeRequired)
+					BeginInvoke(action);
+				else if (!IsDisposed)
+					action();
+			}
+			catch (InvalidOperationException) {
+				// the user closed the window: the update goes on without it
+			}
 		}
 	}
 }

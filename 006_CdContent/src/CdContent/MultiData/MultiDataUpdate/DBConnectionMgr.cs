@@ -109,6 +109,7 @@ namespace MultiDataUpdate
 
 		private void InitSqlServerConnect() {
 			if( mSqlServerConnectionString != null ) {
+				mLogicalConnection = LogicalConnection.SqlServer;
 				return;
 			}
 			mLogicalConnection = LogicalConnection.SqlServer;
@@ -125,7 +126,7 @@ namespace MultiDataUpdate
 			if( security.ToUpper()=="SSPI" || security.ToUpper()=="TRUE" || security.ToUpper()=="YES") {
 				s += String.Format("Integrated Security={0};", security);
 			} else {
-				s += String.Format("Trusted_Connection=yes;User ID={0};Password={1};", user, password);
+				s += String.Format("User ID={0};Password={1};", user, password);
 			}
 
 			if( minPool != string.Empty || maxPool != string.Empty ) {
@@ -149,6 +150,7 @@ namespace MultiDataUpdate
 		private void InitOracleConnect()
 		{
 			if( mOracleConnectionString != null ) {
+				mLogicalConnection = LogicalConnection.Oracle;
 				return;
 			}
 			mLogicalConnection = LogicalConnection.Oracle;
@@ -166,6 +168,7 @@ namespace MultiDataUpdate
 		private void InitJetConnect()
 		{
 			if( mJetConnectionStringListMap != null ) {
+				mLogicalConnection = LogicalConnection.Jet;
 				return;
 			}
 			mLogicalConnection = LogicalConnection.Jet;

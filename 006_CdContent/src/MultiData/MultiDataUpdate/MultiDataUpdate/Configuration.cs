@@ -95,6 +95,7 @@ namespace MultiDataUpdate {
 			mSchedule.programPath = Path.Combine(
 				mSchedule.startingDir,
 				(string)key.GetValue("ProgramName"));
+			key.Close();
 			mSchedule.comment = "Install MultiData from FTP";
 			mSchedule.parameters = "Update";
 		}
@@ -123,6 +124,7 @@ namespace MultiDataUpdate {
 				passiveFtp = bool.Parse((string)key.GetValue("passiveFtp", "false"));
 			}
 			catch(Exception e) {
+				key.Close();
 				throw new Exception("Configuration data not read from registry.", e);
 			}
 
@@ -130,6 +132,7 @@ namespace MultiDataUpdate {
 			sched.parameters = "Update";
 			sched.startingDir = (string)key.GetValue("StartDir");
 			sched.programPath = Path.Combine(sched.startingDir, (string)key.GetValue("ProgramName"));
+			key.Close();
 
 			Task task = new Task();
 			bool taskFound = false;
@@ -205,6 +208,8 @@ namespace MultiDataUpdate {
 					val = Encrypt(ftpUser);
 				}
 				key.SetValue("ftpUser", val);
+				key.SetValue("passiveFtp", passiveFtp.ToString());
+				key.Close();
 
 				try {
 					Task task = new Task();
