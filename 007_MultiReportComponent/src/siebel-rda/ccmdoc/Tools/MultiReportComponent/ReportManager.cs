@@ -1180,10 +1180,10 @@ namespace MultiReport {
 					chassisTypeText.SetText(chassisType);
 				}
 
+				this.render();
 				CheckInternalDump();
 				this.CheckInternalShow();
 				this.CheckInternalSave();
-				this.render();
 				this.export();
 			}
 			finally {
@@ -1195,6 +1195,7 @@ namespace MultiReport {
 			RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"Software\Ixrano\MultiCdView", false);
 			if (reg != null) {
 				string ret      = (string)reg.GetValue(key);
+				reg.Close();
 				return ret;
 			}
 			return null;
@@ -1293,8 +1294,9 @@ namespace MultiReport {
 				base.Reset();
 				System.GC.Collect();
 				pdfExportService.ExportPdf(this, sw.BaseStream, pdfExportSettings);
+			} finally {
+				sw.Close();
 			}
-			sw.Close();
 		}
 
 		private bool CheckInternalSave() {
