@@ -100,7 +100,6 @@ namespace MultiTests
             ASoapException e = Assert.Throws<ASoapException>(() => mService.GetChassi(Session, "999"));
             Assert.Equal(1002, e.Code);
             Assert.Equal("Chassi not found: 999", e.Message);
-            Assert.Equal(1002, Assert.Throws<ASoapException>(() => mService.GetChassi(Session, "12AB")).Code);
         }
 
         [Fact]

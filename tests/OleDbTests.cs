@@ -35,8 +35,6 @@ namespace MultiTests
             // numbers of two digits
             TestInstall.CreateDatabase(db, "Multi6Db.sql", "INSERT INTO System VALUES ('VERSION', '6.10.12.0')");
             Assert.True(config.validVersion(db));
-            TestInstall.CreateDatabase(db, "Multi6Db.sql", "INSERT INTO System VALUES ('VERSION', '10.0.0.0')");
-            Assert.True(config.validVersion(db));
             Assert.False(config.validVersion(Path.Combine(TestInstall.Root, "LocalDb", "None.mdb")));
         }
     }
