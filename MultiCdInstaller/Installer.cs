@@ -384,8 +384,7 @@ namespace MultiCdInstaller
             }
             else
             {
-				string Error_message = String.Format(AResources.GetString("IDS_NO_FILE"),iniFile);
-				throw new Exception(Error_message);
+				throw new Exception(String.Format(AResources.GetString("IDS_NO_FILE"),iniFile));
             }
         }//IniFileLocation
 
@@ -511,7 +510,7 @@ namespace MultiCdInstaller
                 IProfile profile;
                 profile = new Ini(tmp + "catalog\\Catalog.cfg");
                 Trace.Assert(profile != null, "Catalog.cfg not found?");
-                int satalog = profile.GetValue("MULTI", "SIZE", 1000);
+                int scatalog = profile.GetValue("MULTI", "SIZE", 1000);
 
                 profile = new Ini(tmp + "Chassi\\Chassi.cfg");
                 Trace.Assert(profile != null, "Chassi.cfg not found?");
@@ -521,7 +520,7 @@ namespace MultiCdInstaller
                 Trace.Assert(profile != null, "Servinfo.cfg not found?");
                 int sservinfo = profile.GetValue("MULTI", "SIZE", 1500);
 
-                return satalog + schassi + sservinfo;
+                return scatalog + schassi + sservinfo;
             }
             catch (Exception e)
             {
@@ -616,7 +615,7 @@ namespace MultiCdInstaller
                 else
                     initFileProfile.SetValue("LOCALDB", "DIRECTORY", ""); //puts config to default (inifile path + LocalDb)
             }
-            if ((object)initFileProfile.GetValue("LOCALDB", "LOCAL_DB_IN_SQLSERVER") == null)
+            if (initFileProfile.GetValue("LOCALDB", "LOCAL_DB_IN_SQLSERVER") == null)
                 initFileProfile.SetValue("LOCALDB", "LOCAL_DB_IN_SQLSERVER", 0);
 
 			if (initFileProfile.GetValue("LOCALDB", "LOCAL_DB_IN_SQLSERVER", 0) != 1)
