@@ -25,10 +25,10 @@ namespace MultiTests
             Directory.CreateDirectory(Path.Combine(Root, "source"));
             Directory.CreateDirectory(Path.Combine(Root, "Spool"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
-            string web = Path.Combine(Repository, "005_multicdserver", "web");
+            string web = Path.Combine(Repository, "MultiServer", "web");
             File.WriteAllText(WebConfig, File.ReadAllText(Path.Combine(web, "web.config")).Replace("/var/lib/multi", Root));
             File.Copy(Path.Combine(web, "sql.config"), Path.Combine(Root, "sql.config"));
-            string views = Path.Combine(Repository, "005_multicdserver", "Servinfo");
+            string views = Path.Combine(Repository, "MultiServer", "Servinfo");
             foreach (string view in Directory.GetFiles(views, "*", SearchOption.AllDirectories))
             {
                 string installed = Path.Combine(Root, "Servinfo", view.Substring(views.Length + 1));
@@ -80,7 +80,7 @@ namespace MultiTests
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.Delete(file);
-            Execute(file, new[] { File.ReadAllText(Path.Combine(Repository, "005_multicdserver", "schema", schema)) }.Concat(rows).ToArray());
+            Execute(file, new[] { File.ReadAllText(Path.Combine(Repository, "MultiServer", "schema", schema)) }.Concat(rows).ToArray());
             return file;
         }
 
