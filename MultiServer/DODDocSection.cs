@@ -561,7 +561,7 @@ namespace MultiServer
             {
                 
                 DataTable resultTable = resultDs.Tables[0];
-                filterSrcrResult(resultTable, secSortedList, splitMgrps, ref insertedElements);
+                filterSearchResult(resultTable, secSortedList, splitMgrps, ref insertedElements);
                 //Update the table to be shure we could add HitRate
                 resultTable.AcceptChanges();
                 DataColumn column = new DataColumn("HitRate", System.Type.GetType("System.String"));
@@ -583,7 +583,6 @@ namespace MultiServer
                 }
                 mHitRateList.Clear();
                 resultTable.AcceptChanges();
-                DataRowCollection r = resultTable.Rows;
                 //Remove double chronicles from result
                 SortedList dupa = new SortedList();
                 foreach (DataRow row in rows)
@@ -601,13 +600,13 @@ namespace MultiServer
             if (headings != null && splitMgrps != null)
             {
                 DataTable headingTable = headings.Tables[0];
-                filterSrcrResult(headingTable, secSortedList, splitMgrps, ref insertedElements);
+                filterSearchResult(headingTable, secSortedList, splitMgrps, ref insertedElements);
                 ret = ret + headings.GetXml();
             }
             return ret;
         }
 
-        private void filterSrcrResult(
+        private void filterSearchResult(
             DataTable table, 
             SortedList validObjects,
             string[] splitMgrps, 

@@ -20,7 +20,7 @@ namespace MultiServer
   public class Global
   {
     public const string mApplicationregName = "MultiCdView";
-    public System.Exception initExeption;
+    public System.Exception initException;
     static Global mInstance = new Global();
     static string mConfigFile = "Undefined";
 
@@ -76,7 +76,7 @@ namespace MultiServer
         }
         catch (System.Exception e)
         {
-          initExeption = e;
+          initException = e;
           mInitialized = false;
         }
       }

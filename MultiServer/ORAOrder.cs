@@ -255,7 +255,7 @@ namespace MultiServer
 		/// <param name="maingroupNo">contain all main group numbers in this Order</param>
 		/// <param name="subgroupNo">contain all sub group numbers in this Order</param>
 		/// <param name="timeNo">contain all time numbers in this Order</param>
-		public void GetAllStandardTimedIdentites(string[] maingroupNo, string[] subgroupNo, string[] timeNo)
+		public void GetAllStandardTimeIdentities(string[] maingroupNo, string[] subgroupNo, string[] timeNo)
 		{
 			ArrayList maingroup = new ArrayList();
 			ArrayList subgroup = new ArrayList();
@@ -584,7 +584,7 @@ namespace MultiServer
 		/// <param name="maingroupNo">contain all main group numbers in this Order</param>
 		/// <param name="subgroupNo">contain all sub group numbers in this Order</param>
 		/// <param name="timeNo">contain all MP numbers in this Order</param>
-		public void GetAllMenuPricingIdentites(
+		public void GetAllMenuPricingIdentities(
             string[] maingroupNo, 
             string[] subgroupNo, 
             string[] timeNo)

@@ -379,7 +379,7 @@ namespace MultiServer
             }            
         }
 
-        private string StandartTimesPrintPdf(Array addressList, string fileName)
+        private string StandardTimesPrintPdf(Array addressList, string fileName)
         {
             string savePath = AServerConfig.instance().ReportPath + fileName;
 
@@ -820,7 +820,7 @@ namespace MultiServer
                 string[] subgroups = new string[noOfTimes];
                 string[] ids = new string[noOfTimes];
 
-                order.GetAllStandardTimedIdentites(maingroups, subgroups, ids);
+                order.GetAllStandardTimeIdentities(maingroups, subgroups, ids);
 
                 DService service = new DService(this, DAccessor.PartSectionName());
                 STDStandardTimes dStandardTimes = new STDStandardTimes(service);
@@ -880,7 +880,7 @@ namespace MultiServer
                 string[] subgroups = new string[noOfTimes];
                 string[] ids = new string[noOfTimes];
 
-                order.GetAllMenuPricingIdentites(maingroups, subgroups, ids);
+                order.GetAllMenuPricingIdentities(maingroups, subgroups, ids);
 
                 DService service = new DService(this, DAccessor.PartSectionName());
                 MPDMenuPricing dMenuPricing = new MPDMenuPricing(service);

@@ -42,9 +42,9 @@ namespace MultiServer
         public void VerifyDbVersion()
         {
             Global theGlobal = Global.instance;
-            if (theGlobal.initExeption != null)
+            if (theGlobal.initException != null)
             {
-                throw new ACdException(this, 500, "Fatal server startup", theGlobal.initExeption);
+                throw new ACdException(this, 500, "Fatal server startup", theGlobal.initException);
             }
 
             String lDatabaseName = "";
@@ -81,9 +81,9 @@ namespace MultiServer
         public string GetValidInformationTypesInfo(string sessionId)
         {
             Global theGlobal = Global.instance;
-            if (theGlobal.initExeption != null)
+            if (theGlobal.initException != null)
             {
-                throw new ACdException(this, 500, "Fatal server startup", theGlobal.initExeption);
+                throw new ACdException(this, 500, "Fatal server startup", theGlobal.initException);
             }
 
             try
@@ -114,9 +114,9 @@ namespace MultiServer
         public string Login(string userId, string passWord, string language)
         {
             Global theGlobal = Global.instance;
-            if (theGlobal.initExeption != null)
+            if (theGlobal.initException != null)
             {
-                throw new ACdException(this, 500, "Fatal server startup", theGlobal.initExeption);
+                throw new ACdException(this, 500, "Fatal server startup", theGlobal.initException);
             }
 
             string lang = language;

@@ -15,7 +15,7 @@ namespace MultiTests
         {
             Assert.NotNull(TestInstall.Root);
             mService = new UserService();
-            Assert.Null(Global.instance.initExeption);
+            Assert.Null(Global.instance.initException);
             Global.appSettings["multiVersion"] = "3";
         }
 
