@@ -253,8 +253,7 @@ namespace MultiDataUpdate {
 					isDirty = false;
 				}
 				catch(System.Runtime.InteropServices.SEHException se) {
-					string res = "";
-					res = Task.mLastErr;
+					string res = Task.mLastErr;
 					throw new Exception("Task not saved: " + res.Trim(), se);
 				}
 				catch(Exception e) {

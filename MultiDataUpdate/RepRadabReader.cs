@@ -16,10 +16,9 @@ namespace MultiDataUpdate {
 		public override string tableName { get { return "RADAB_REPLACEMENT"; } }
 		public override string parameterName { get { return "REPRADAB_UPDATE_DATE"; } }
 		public override string makeInsert() {
-			string sql = String.Format("INSERT INTO {0} ("
+			return String.Format("INSERT INTO {0} ("
 				+ "SupersededPartNo, SupersededByPartNo, SupersessionCode, Quant, Remark, SortOrder, PartDescription"
 				+ ") VALUES (?, ?, ?, ?, ?, ?, ?)", tableName);
-			return sql;
 		}
 		public override void CreateParameters(OleDbParameterCollection parameters) {
 			OleDbParameter oParam = null;

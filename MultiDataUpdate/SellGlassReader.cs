@@ -34,8 +34,7 @@ namespace MultiDataUpdate
         }
         public override string makeInsert()
         {
-            string insert = "INSERT INTO " + tableName + " (PartNo) VALUES (?)";
-            return insert;
+            return "INSERT INTO " + tableName + " (PartNo) VALUES (?)";
         }
 
         public override void CreateParameters(OleDbParameterCollection parameters)

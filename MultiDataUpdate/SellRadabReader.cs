@@ -32,8 +32,7 @@ namespace MultiDataUpdate
 
 		public override string makeInsert()
 		{
-			string insert = "INSERT INTO " + this.tableName + " (PartNo) VALUES (?)";
-			return insert;
+			return "INSERT INTO " + this.tableName + " (PartNo) VALUES (?)";
 		}
 
 		public override void CreateParameters( OleDbParameterCollection parameters )

@@ -61,21 +61,21 @@ namespace MultiDataUpdate
             string strconn="Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path+ ";" +
                 "Extended Properties='text;HDR=No;FMT=Fixed';";
 
-            DataSet row = new DataSet();
+            DataSet dataSet = new DataSet();
             OleDbConnection conn = new OleDbConnection(strconn);
 
             OleDbDataAdapter da = new OleDbDataAdapter("select * from " + fileName ,conn);
 
-            da.Fill(row);
+            da.Fill(dataSet);
 
-            DataTable p = row.Tables[0];
+            DataTable table = dataSet.Tables[0];
             mUpdater.Prepare(this);
-            foreach(DataRow dr in p.Rows)
+            foreach(DataRow dr in table.Rows)
             {
                 mRow = dr;
                 mUpdater.UpdateDatabase(this);
             }
-            return p.Rows.Count;
+            return table.Rows.Count;
         }
 
         protected string GetNumber(object no)
