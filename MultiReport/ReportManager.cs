@@ -548,8 +548,8 @@ namespace MultiReport {
 			foreach (PartListColumn column2 in columns) {
 				try {
 					double nL   = column2.position(left);
-					column2.displyHeading();
-					column2.displyDetail();
+					column2.displayHeading();
+					column2.displayDetail();
 					left     = nL;
 				}
 				catch(System.Exception e) {
@@ -716,8 +716,8 @@ namespace MultiReport {
 									  && (custEqpBus!=string.Empty) 
 									  && (custEqpBus!= "0");
 
-			StiText text2           = (StiText)adjustmentBand.Components["adjustmentTitle"];
-			text2.Enabled           = hasLocalMod || hasFfu || hasEcoNo ? true : hasEqp;
+			StiText adjustmentTitle = (StiText)adjustmentBand.Components["adjustmentTitle"];
+			adjustmentTitle.Enabled = hasLocalMod || hasFfu || hasEcoNo ? true : hasEqp;
 			specDataBand.Enabled    = hasEqp;
 			ffuDetailBand.Enabled   = hasFfu;
 			ffuVariantDetailBand.Enabled=hasFfuVariantItem;
@@ -2115,11 +2115,11 @@ namespace MultiReport {
 					return left;
 				}
 			}
-			public void displyHeading() {
+			public void displayHeading() {
 				StiText text        = colHdSection.Components[colHd] as StiText;
 				setPosition(text);
 			}
-			public void displyDetail() {
+			public void displayDetail() {
 				StiText text        = colSection.Components[col] as StiText;
 				setPosition(text);
 			}
